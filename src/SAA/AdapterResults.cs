@@ -1,6 +1,4 @@
 using EVTARIX.Misc;
-using EVTARIX.Logic;
-using EVTARIX.Adapter;
 
 
 namespace EVTARIX.SAA

@@ -1,6 +1,4 @@
 using System;
-using EVTARIX.Adapter;
-using EVTARIX.USBHID;
 using EVTARIX.UsbHid;
 using EVTARIX.Misc;
 

@@ -26,7 +26,7 @@ namespace EVTARIX.SAA
 		public static Version Version_Recommended = new Version(1, 0, 10);
 		public static Version Version_With_Parallel_Mode = new Version(1, 0, 12);
 
-		private const string Latest_Firmware_Resource_Name = "EVTARIX.SAA.SMBusAdapter.usb_saa_v1.0.10.bin";
+		internal const string Latest_Firmware_Resource_Name = "EVTARIX.SAA.SMBusAdapter.usb_saa_v1.0.10.bin";
 
 		internal static byte[] rxBuffer = new byte[65];
 

@@ -7,6 +7,8 @@ using EVTARIX.Misc;
 using System.IO;
 
 namespace EVTARIX.SAA {
+    using EVTARIX.UsbHid;
+
     /// The Stellaris USB-TO-GPIO adapter, aka Serial Automation Adapter or SAA. The SAA
     /// communicates over USB with a standard HID class driver in the host OS, and is 
     /// able to manipulate quite a few signals through a general purpose I/O connector.
@@ -15,7 +17,7 @@ namespace EVTARIX.SAA {
     /// class is almost entirely derived.
     public class UsbiaAdapter : IDisposable {
 
-        private const string Latest_Firmware_Resource_Name = "EVTARIX.SAA.UsbiaAdapter.usb_saa_v2.0.17.bin";
+        internal const string Latest_Firmware_Resource_Name = "EVTARIX.SAA.UsbiaAdapter.usb_saa_v2.0.17.bin";
 
         /// Whether a failed request throws a RequestException in addition to returning its status.
         public static bool Exceptions_On_Error = false;
