@@ -276,24 +276,6 @@ namespace EVTARIX.UsbHid
 
             #endregion bus
 
-            #region EEPROM and version
-
-            private bool Eeprom_Write(byte[] r)
-            {
-                int address = (r[1] << 8) | r[2];
-                if (r[3] > 60 || address + r[3] > Eeprom.Length) return false;
-                Array.Copy(r, 4, Eeprom, address, r[3]);
-                return true;
-            }
-
-            private bool Eeprom_Read(byte[] r, byte[] answer)
-            {
-                int address = (r[1] << 8) | r[2];
-                if (r[3] > 60 || address + r[3] > Eeprom.Length) return false;
-                Put(answer, 2, Eeprom, address, r[3]);
-                return true;
-            }
-
             private void Put_Version(byte[] answer)
             {
                 answer[1] = (byte)Firmware.Major;
@@ -301,21 +283,26 @@ namespace EVTARIX.UsbHid
                 answer[3] = (byte)Math.Max(0, Firmware.Build);
             }
 
-            #endregion EEPROM and version
-
             /// <summary>
-            /// Firmware 1.x: addresses go shifted left with the R/W bit; the answer is the request
-            /// id | 0x80, a status byte (0 ACK, 1 NACK) and the data.
+            /// Firmware 1.x: addresses go shifted left with the R/W bit.
             /// </summary>
             public byte[] Answer_1x(byte[] r)
             {
+                return Answer(r[0], r[1] >> 1, r);
+            }
+
+            /// <summary>
+            /// Answers a 1.x request, or a 2.x one laid out alike, with the request id | 0x80, a
+            /// status byte (0 ACK, 1 NACK) and the data.
+            /// </summary>
+            private byte[] Answer(byte id, int address, byte[] r)
+            {
                 byte[] a = new byte[64];
                 a[0] = (byte)(r[0] | 0x80);
-                int address = r[1] >> 1;
                 bool ack = true;
                 byte[] data = null;
 
-                switch (r[0])
+                switch (id)
                 {
                     case 0: // version
                         Put_Version(a);
@@ -326,9 +313,9 @@ namespace EVTARIX.UsbHid
                     case 2: // receive byte
                     case 5: // read byte
                     case 6: // read word
-                        data = Load(address, r[0] == 2 ? -1 : r[2]);
+                        data = Load(address, id == 2 ? -1 : r[2]);
                         ack = data != null;
-                        if (ack) Put(a, 2, data, 0, r[0] == 6 ? 2 : 1);
+                        if (ack) Put(a, 2, data, 0, id == 6 ? 2 : 1);
                         break;
                     case 3: // write byte
                         ack = Store(address, r[2], new byte[] { r[3] });
@@ -336,7 +323,7 @@ namespace EVTARIX.UsbHid
                     case 4: // write word, low byte first
                     case 7: // process call
                         ack = Store(address, r[2], new byte[] { r[3], r[4] });
-                        if (ack) Put(a, 2, r, 3, 2);
+                        if (ack && id == 7) Put(a, 2, r, 3, 2);
                         break;
                     case 8: // block write
                     case 20: // I2C write
@@ -344,7 +331,7 @@ namespace EVTARIX.UsbHid
                         break;
                     case 9: // block read
                     case 10: // block write, block read process call
-                        if (r[0] == 10) ack = Store(address, r[2], Slice(r, 5, r[3]));
+                        if (id == 10) ack = Store(address, r[2], Slice(r, 5, r[3]));
                         data = Load(address, r[2]);
                         ack &= data != null;
                         if (ack)
@@ -404,11 +391,12 @@ namespace EVTARIX.UsbHid
                     case 23:
                         Mode = r[1];
                         break;
-                    case 24:
-                        ack = Eeprom_Write(r);
-                        break;
-                    case 25:
-                        ack = Eeprom_Read(r, a);
+                    case 24: // EEPROM write: address high byte first, count, data
+                    case 25: // EEPROM read
+                        int eeprom_address = (r[1] << 8) | r[2];
+                        ack = r[3] <= 60 && eeprom_address + r[3] <= Eeprom.Length;
+                        if (ack && id == 24) Array.Copy(r, 4, Eeprom, eeprom_address, r[3]);
+                        if (ack && id == 25) Put(a, 2, Eeprom, eeprom_address, r[3]);
                         break;
                     case 26:
                         Pull_Ups = Slice(r, 1, 3);
@@ -437,43 +425,34 @@ namespace EVTARIX.UsbHid
             }
 
             /// <summary>
-            /// Firmware 2.x: 7-bit addresses; the answer is the request id | 0x80, a status byte (0
-            /// ACK, 1 NACK) and the data. Block transfers over 60 bytes take several reports.
+            /// 2.x request ids laid out as the 1.x request given.
+            /// </summary>
+            private static Dictionary<byte, byte> Same_As_1x = new Dictionary<byte, byte>
+            {
+                { 0x01, 0 }, { 0x02, 27 }, { 0x03, 26 }, { 0x04, 24 }, { 0x05, 25 }, { 0x06, 17 }, { 0x07, 127 },
+                { 0x22, 1 }, { 0x23, 3 }, { 0x24, 4 }, { 0x26, 2 }, { 0x27, 5 }, { 0x28, 6 }
+            };
+
+            /// <summary>
+            /// Firmware 2.x: 7-bit addresses; block transfers over 60 bytes take several reports.
             /// </summary>
             public byte[] Answer_2x(byte[] r)
             {
-                byte[] a = new byte[64];
-                a[0] = (byte)(r[0] | 0x80);
                 int address = r[1];
-                bool ack = true;
-                byte[] data = null;
-
                 if (r[0] != 0x25) Pending_Write = null;
                 if (r[0] != 0x29) Pending_Read = null;
+
+                byte id;
+                if (Same_As_1x.TryGetValue(r[0], out id)) return Answer(id, address, r);
+
+                byte[] a = new byte[64];
+                a[0] = (byte)(r[0] | 0x80);
+                bool ack = true;
+                byte[] data;
 
                 switch (r[0])
                 {
                     case 0x00: // capabilities: none reported
-                        break;
-                    case 0x01:
-                        Put_Version(a);
-                        break;
-                    case 0x02:
-                        Speed = r[1];
-                        break;
-                    case 0x03:
-                        Pull_Ups = Slice(r, 1, 3);
-                        break;
-                    case 0x04:
-                        ack = Eeprom_Write(r);
-                        break;
-                    case 0x05:
-                        ack = Eeprom_Read(r, a);
-                        break;
-                    case 0x06:
-                        Pec = r[1] != 0;
-                        break;
-                    case 0x07: // board test passes
                         break;
                     case 0x20: // I2C write: command, then data
                         ack = r[2] > 1 ? Store(address, r[3], Slice(r, 4, r[2] - 1)) : Load(address, r[3]) != null;
@@ -483,15 +462,6 @@ namespace EVTARIX.UsbHid
                         data = Load_At_Pointer(address);
                         ack &= data != null;
                         if (ack) Put(a, 2, data, 0, r[3]);
-                        break;
-                    case 0x22: // send byte
-                        ack = Store(address, -1, new byte[] { r[2] });
-                        break;
-                    case 0x23:
-                        ack = Store(address, r[2], new byte[] { r[3] });
-                        break;
-                    case 0x24: // write word, low byte first
-                        ack = Store(address, r[2], new byte[] { r[3], r[4] });
                         break;
                     case 0x25: // block write: r[3] counts the bytes still to come, at most 60 a report
                         ack = Target_At(address) != null;
@@ -506,13 +476,6 @@ namespace EVTARIX.UsbHid
                             Pending_Write = write.Offset < write.Data.Length ? write : null;
                             if (Pending_Write == null) Store(address, r[2], write.Data);
                         }
-                        break;
-                    case 0x26: // receive byte
-                    case 0x27: // read byte
-                    case 0x28: // read word
-                        data = Load(address, r[0] == 0x26 ? -1 : r[2]);
-                        ack = data != null;
-                        if (ack) Put(a, 2, data, 0, r[0] == 0x28 ? 2 : 1);
                         break;
                     case 0x29: // block read: the first report gives the length, each up to 60 bytes
                         Transfer read = Pending_Read;
