@@ -882,9 +882,9 @@ public static class BitUtils
         int line_len=0;
 
         // The width of the index column comes from the digit count of end_i. For example,
-        // end_i=255 gives 3. Log10(0) is -infinity, so end_i of 0 gives an unusable width.
+        // end_i=255 gives 3. The width is at least 1, so a single byte (end_i=0) gets one too.
         if( format==HexFormat.MultiLine )
-            line_len=1+(int)Math.Floor( Math.Log10( end_i ) );
+            line_len=1+(int)Math.Floor( Math.Log10( Math.Max( end_i,1 ) ) );
 
         for( int byte_i=start_i;byte_i <= end_i;byte_i++ )
         {
@@ -1342,8 +1342,7 @@ public static class BitUtils
 
     public static byte[] Different_Bytes( params byte[] bytes )
     {
-        // Asking for 0 bytes always gives back an empty array.
-        return Different_Bytes( (byte)0,0,bytes );
+        return Different_Bytes( (byte)0,bytes.Length,bytes );
     }
 
 

@@ -54,13 +54,11 @@ namespace EVTARIX.Misc {
           // Get a random ascii character
           ascii_code = Gen_Random_random.Next(48, 122);
 
-          // The counter advances even when the code is rejected below, so a word can hold fewer
-          // than word_size characters.
-          word_count++;
-
-          // Add the character if it's any letter or number
+          // Add the character if it's any letter or number; only characters added count
+          // toward the word.
           if ((ascii_code >= 48 && ascii_code <= 57) || (ascii_code >= 65 && ascii_code <= 90) || (ascii_code >= 97 && ascii_code <= 122)) {
             o.Append((char)ascii_code);
+            word_count++;
           }
         }
       }

@@ -751,7 +751,7 @@ namespace EVTARIX.SAA
 
 				byte[] readblock96_txBuffer = new byte[99];
 				readblock96_txBuffer[1] = Convert.ToByte(addr * 2);
-				readblock96_txBuffer[2] = 2;
+				readblock96_txBuffer[2] = cmd_code;
 				readblock96_txBuffer[3] = Convert.ToByte(addr * 2 + 1);
 				readblock96_txBuffer[4] = 1;
 
@@ -770,7 +770,7 @@ namespace EVTARIX.SAA
 					for (ii = 0; ii <= 47; ii++) data[ii] = rxBuffer[ii + 4];
 
 					readblock96_txBuffer[1] = Convert.ToByte(addr * 2);
-					readblock96_txBuffer[2] = 2;
+					readblock96_txBuffer[2] = cmd_code;
 					readblock96_txBuffer[3] = Convert.ToByte(addr * 2 + 1);
 					readblock96_txBuffer[4] = 2;
 
@@ -1123,10 +1123,10 @@ namespace EVTARIX.SAA
 		/// <keydecl lang="Visual Basic">Public Function processCall(ByVal addr As Byte, ByVal cmd_code As Byte, ByVal hi_byte As Byte, ByVal lo_byte As Byte) As WordEncodedResult</keydecl>
 		public WordEncodedResult processCall(byte addr, byte cmd_code, byte writeHi, byte writeLo)
 		{
-			// The result stores the low byte in Bytes[0] and the high byte in Bytes[1], which is
-			// the reverse of readWord's argument order.
+			// The result stores the high byte in Bytes[0] and the low byte in Bytes[1], as readWord
+			// fills it.
 			WordEncodedResult res = new WordEncodedResult(true);
-			res.SAA_Status = processCall(addr, cmd_code, writeHi, writeLo, out res.Data.Bytes[1], out res.Data.Bytes[0]);
+			res.SAA_Status = processCall(addr, cmd_code, writeHi, writeLo, out res.Data.Bytes[0], out res.Data.Bytes[1]);
 			return res;
 		}
 
@@ -1185,9 +1185,7 @@ namespace EVTARIX.SAA
         {
             BlockEncodedResult res = new BlockEncodedResult();            
             byte[] req_Data;
-            // This overload ignores the returned status, and the result carries only the data
-            // read.
-            blockWriteBlockReadProcessCall(addr, cmd_code, writeBlock.Length, writeBlock, out req_Data);
+            res.SAA_Status = blockWriteBlockReadProcessCall(addr, cmd_code, writeBlock.Length, writeBlock, out req_Data);
             res.Data = new PMBusBlock(req_Data);
             return res;
         }
@@ -1691,21 +1689,21 @@ namespace EVTARIX.SAA
 		/// <keydecl lang="Visual Basic">Public Function setControl(ByVal control_line_number As Integer, ByVal logic_level As LogicLevel) As SAAStatus</keydecl>
 		public SAAStatus setControl(int control_line_number, LogicLevel logic_level)
 		{
+			// 0xff in mLastControl means the output state is not yet known. The lines are polled
+			// first, before this request is built, so that the lines not being changed keep their
+			// current levels.
+			if (mLastControl == 0xff) getControl();
+
 			Current_Request = new SAARequest(SAARequestID.SetControl, SAAResponseID.setControlResponse, false);
 			Current_Request.Set_Written("control #" + control_line_number + " " + logic_level.ToString());
-
-			// 0xff in mLastControl means the output state is not yet known. The lines are polled
-			// first so that the lines not being changed keep their current levels.
-			if (mLastControl == 0xff) getControl();
 
 			Lock();
 			
 			byte[] txBuffer = new byte[65];
 			byte signalLineMask = Convert.ToByte(Math.Pow(2, control_line_number - 1));
 			// The new byte is the last known output byte with only this line's bit changed. For
-			// example, with 0x05 and line 2 set High, 0x05 | 0x02 = 0x07. If the state is still
-			// unknown (0xff), the byte stays 0xff whatever level was requested.
-			if (logic_level == LogicLevel.High || mLastControl == 0xff) txBuffer[1] = Convert.ToByte(mLastControl | signalLineMask);
+			// example, with 0x05 and line 2 set High, 0x05 | 0x02 = 0x07; line 3 set Low, 0x05 & ~0x04 = 0x01.
+			if (logic_level == LogicLevel.High) txBuffer[1] = Convert.ToByte(mLastControl | signalLineMask);
 			else txBuffer[1] = Convert.ToByte(mLastControl & ~signalLineMask);
 
 			SAAStatus status = sendAndReceive(txBuffer);
@@ -1810,9 +1808,9 @@ namespace EVTARIX.SAA
 			SAAStatus status = validateAddress(addr);
 			if (status != SAAStatus.Success) return Release(status);
 
-			// The header takes indices 1–3, so data starts at index 4. At most 61 bytes fit in the
-			// 65-byte buffer (4 + 61 = 65).
-			if (dataLen < 1 || dataLen > 61) return Release(SAAStatus.InvalidLength);
+			// The header takes indices 1–3, so data starts at index 4. Only indices 0–63 are
+			// exchanged, so at most 60 bytes fit (4 + 60 = 64).
+			if (dataLen < 1 || dataLen > 60) return Release(SAAStatus.InvalidLength);
 
 			byte[] txBuffer = new byte[65];	
 			txBuffer[1] = Convert.ToByte(addr * 2);
@@ -2828,6 +2826,8 @@ namespace EVTARIX.SAA
 		public void Dispose()
 		{
 			Hid.Dispose();
+			UsbHid.DeviceAttached -= new UsbHid.DeviceAttachedEventHandler(UsbHid_DeviceAttached);
+			UsbHid.DeviceDetached -= new UsbHid.DeviceDetachedEventHandler(UsbHid_DeviceDetached);
 		}
 
 		#endregion IDisposable implemenation

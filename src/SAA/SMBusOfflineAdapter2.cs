@@ -12,8 +12,7 @@ namespace EVTARIX.SAA
         #region IStatus Members
 
         /// <summary>
-        /// Null means never set. The setters below do not update these fields, so getMajorSettings
-        /// keeps reporting null.
+        /// Null means never set; setBusSpeed and setPecEnabled store what they are given.
         /// </summary>
         private Nullable<SMBusAdapter.BusSpeed> mBusSpeed = null;
         private Nullable<bool> mPecEnabled = null;
@@ -222,11 +221,13 @@ return readBlock(addr, cmd_code, out data);
 
         public SAAStatus setBusSpeed(SMBusAdapter.BusSpeed speed)
         {
+            mBusSpeed = speed;
             return SAAStatus.Success;
         }
 
         public SAAStatus setPecEnabled(bool enabled)
         {
+            mPecEnabled = enabled;
             return SAAStatus.Success;
         }
         #endregion

@@ -1541,11 +1541,12 @@ namespace EVTARIX.SAA {
         #region dispose and locks
 
         /// <summary>
-        /// Only the HID handle is disposed; the static attach and detach subscriptions stay in
-        /// place.
+        /// Disposes the HID handle and removes the static attach and detach subscriptions.
         /// </summary>
         public void Dispose() {
             Hid.Dispose();
+            UsbHid.DeviceAttached -= new UsbHid.DeviceAttachedEventHandler(UsbHid_DeviceAttached);
+            UsbHid.DeviceDetached -= new UsbHid.DeviceDetachedEventHandler(UsbHid_DeviceDetached);
         }
 
         public static void Lock(string lock_name) {

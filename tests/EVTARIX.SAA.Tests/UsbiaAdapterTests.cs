@@ -32,5 +32,25 @@ namespace EVTARIX.SAA.Tests
             Assert.Equal(SAAStatus.Success, usbia.readEeprom(0, 4, ref back));
             Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF }, back);
         }
+
+        [Fact]
+        public void Rediscovered_adapter_reports_an_unplug_once()
+        {
+            string pathname = Plug("usbia-rediscover", "2.0.17");
+            int detached = 0;
+            System.EventHandler<UsbiaAdapter.USBDetachedEventArgs> count = (s, e) => { if (e.Adapter.USB_Pathname == pathname) detached++; };
+            UsbiaAdapter.Discover();
+            UsbiaAdapter.Discover();
+            UsbiaAdapter.USBDetached += count;
+            try
+            {
+                UsbHid.UsbHid.Unplug(pathname);
+            }
+            finally
+            {
+                UsbiaAdapter.USBDetached -= count;
+            }
+            Assert.Equal(1, detached);
+        }
     }
 }
