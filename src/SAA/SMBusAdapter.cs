@@ -1702,7 +1702,8 @@ namespace EVTARIX.SAA
 			byte[] txBuffer = new byte[65];
 			byte signalLineMask = Convert.ToByte(Math.Pow(2, control_line_number - 1));
 			// The new byte is the last known output byte with only this line's bit changed. For
-			// example, with 0x05 and line 2 set High, 0x05 | 0x02 = 0x07; line 3 set Low, 0x05 & ~0x04 = 0x01.
+			// example, with 0x05 and line 2 set High, 0x05 | 0x02 = 0x07; with line 3 set Low,
+			// 0x05 & ~0x04 = 0x01.
 			if (logic_level == LogicLevel.High) txBuffer[1] = Convert.ToByte(mLastControl | signalLineMask);
 			else txBuffer[1] = Convert.ToByte(mLastControl & ~signalLineMask);
 
