@@ -707,6 +707,8 @@ namespace EVTARIX.SAA
 		{
 			data = new byte[0];
 
+			Current_Request = new SAASMBusRequest(block96 ? SAARequestID.BlockRead96 : SAARequestID.BlockRead, block96 ? SAAResponseID.blockRead96Response : SAAResponseID.blockReadResponse, true, addr, cmd_code);
+
 			Lock();
 
 			SAAStatus status = validateAddress(addr);
@@ -716,8 +718,6 @@ namespace EVTARIX.SAA
 			// chunk (1 or 2), and the device echoes that chunk number in response byte 3.
 			if (!block96)
 			{
-				Current_Request = new SAASMBusRequest(SAARequestID.BlockRead, SAAResponseID.blockReadResponse, true, addr, cmd_code);
-
 				byte[] block_txBuffer = new byte[65];
 				block_txBuffer[1] = Convert.ToByte(addr * 2);
 				block_txBuffer[2] = cmd_code;
@@ -747,8 +747,6 @@ namespace EVTARIX.SAA
 			}
 			else
 			{
-				Current_Request = new SAASMBusRequest(SAARequestID.BlockRead96, SAAResponseID.blockRead96Response, true, addr, cmd_code);
-
 				byte[] readblock96_txBuffer = new byte[99];
 				readblock96_txBuffer[1] = Convert.ToByte(addr * 2);
 				readblock96_txBuffer[2] = cmd_code;
@@ -999,6 +997,8 @@ namespace EVTARIX.SAA
 		/// <keydecl lang="Visual Basic">Public Function writeBlock(ByVal addr As Byte, ByVal cmd_code As Byte, ByVal len As Integer, ByVal data() As Byte, ByVal block_workaround As Boolean) As SAAStatus</keydecl>
 		public SAAStatus writeBlock(byte addr, byte cmd_code, int len, byte[] data, bool block_workaround)
 		{
+			Current_Request = new SAASMBusRequest(len < 96 ? SAARequestID.BlockWrite : SAARequestID.BlockWrite96, len < 96 ? SAAResponseID.blockWriteResponse : SAAResponseID.blockWrite96Response, true, addr, cmd_code);
+
 			Lock();
 
 			SAAStatus status = validateAddress(addr);
@@ -1013,7 +1013,6 @@ namespace EVTARIX.SAA
 			// above can only be 192 or 194 here.
 			if (len < 96)
 			{
-				Current_Request = new SAASMBusRequest(SAARequestID.BlockWrite, SAAResponseID.blockWriteResponse, true, addr, cmd_code);
 				Current_Request.Set_Written(len, data);
 
 				byte[] txBuffer = new byte[65];
@@ -1032,7 +1031,6 @@ namespace EVTARIX.SAA
 			}
 			else
 			{
-				Current_Request = new SAASMBusRequest(SAARequestID.BlockWrite96, SAAResponseID.blockWrite96Response, true, addr, cmd_code);
 				byte[] txBuffer = new byte[65];
 
 				txBuffer[1] = Convert.ToByte(addr * 2);

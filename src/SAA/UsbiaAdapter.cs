@@ -353,6 +353,7 @@ namespace EVTARIX.SAA {
 
         public SAAStatus readBlock(byte addr, byte cmd_code, out byte[] data) {
             data = new byte[0];
+            Current_Request = new SAASMBusRequest(SAARequestID.smbusBlockRead, SAAResponseID.smbusBlockReadResponse, true, addr, cmd_code);
             Lock();
 
             SAAStatus ok = validateAddress(addr);
@@ -361,7 +362,6 @@ namespace EVTARIX.SAA {
             }
 
             //send the message
-            Current_Request = new SAASMBusRequest(SAARequestID.smbusBlockRead, SAAResponseID.smbusBlockReadResponse, true, addr, cmd_code);
             byte[] inBuf = new byte[65];
             inBuf[1] = addr;
             inBuf[2] = cmd_code;
@@ -506,6 +506,7 @@ namespace EVTARIX.SAA {
 
         /// Only NON paged access at this time
         public SAAStatus writeBlock(byte addr, byte cmd_code, int len, byte[] data) {
+            Current_Request = new SAASMBusRequest(SAARequestID.smbusBlockWrite, SAAResponseID.smbusBlockWriteResponse, true, addr, cmd_code);
             Lock();
             SAAStatus ok = validateAddress(addr);
             if (ok != SAAStatus.Success) {
@@ -519,7 +520,6 @@ namespace EVTARIX.SAA {
                 return Release(SAAStatus.InvalidLength);
 
             //send the message
-            Current_Request = new SAASMBusRequest(SAARequestID.smbusBlockWrite, SAAResponseID.smbusBlockWriteResponse, true, addr, cmd_code);
             Current_Request.Set_Written(len, data);
             int remaining_len = len;
             int data_offset = 0;

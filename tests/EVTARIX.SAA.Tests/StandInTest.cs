@@ -15,7 +15,13 @@ namespace EVTARIX.SAA.Tests
     /// </summary>
     public abstract class StandInTest : IDisposable
     {
+        /// <summary>
+        /// The adapter plugged in at start with the default SAA_ADAPTERS.
+        /// </summary>
+        protected const string Default_Pathname = "/dev/hidraw0";
+
         private List<string> Plugged = new List<string>();
+        private bool Replug_Default = false;
 
         protected string Plug(string pathname, string firmware)
         {
@@ -25,12 +31,22 @@ namespace EVTARIX.SAA.Tests
         }
 
         /// <summary>
-        /// Discovers the 1.x adapters; the first is the one plugged in at start.
+        /// Unplugs the adapter plugged in at start; it is plugged back in after the test.
         /// </summary>
-        protected static SMBusAdapter Discover_1x()
+        protected void Unplug_Default()
+        {
+            UsbHid.UsbHid.Unplug(Default_Pathname);
+            Replug_Default = true;
+        }
+
+        /// <summary>
+        /// Discovers the adapters as 1.x ones and gives the one with the pathname, by default the
+        /// one plugged in at start.
+        /// </summary>
+        protected static SMBusAdapter Discover_1x(string pathname = Default_Pathname)
         {
             SMBusAdapter.Discover();
-            return SMBusAdapter.Adapter;
+            return SMBusAdapter.Adapters.Find(a => a.USB_Pathname == pathname);
         }
 
         protected static UsbiaAdapter Discover_2x(string pathname)
@@ -42,6 +58,7 @@ namespace EVTARIX.SAA.Tests
         public virtual void Dispose()
         {
             foreach (string pathname in Plugged) UsbHid.UsbHid.Unplug(pathname);
+            if (Replug_Default) UsbHid.UsbHid.Plug(Default_Pathname, new Version(1, 0, 12));
             SMBusAdapter.Undiscover();
             UsbiaAdapter.Undiscover();
         }
