@@ -44,7 +44,8 @@ namespace EVTARIX.SAA.Tests
             List<string> progress = new List<string>();
             usbia.FirmwareDownloadProgress += (s, e) => progress.Add("download " + e.Percent_Complete);
             usbia.FirmwareVerifyProgress += (s, e) => progress.Add("verify " + e.Percent_Complete);
-            usbia.FirmwareBackupProgress += (s, e) => { if (e.Percent_Complete == 50) progress.Add("backup 50"); };
+            int backed_up = 0;
+            usbia.FirmwareBackupProgress += (s, e) => backed_up++;
             try
             {
                 File.WriteAllBytes(file, image);
@@ -65,7 +66,8 @@ namespace EVTARIX.SAA.Tests
                 File.Delete(file);
                 File.Delete(backup);
             }
-            Assert.Equal(new[] { "download 0", "download 80", "verify 0", "verify 80", "verify 0", "verify 80", "backup 50" }, progress);
+            Assert.Equal(new[] { "download 0", "download 80", "verify 0", "verify 80", "verify 0", "verify 80" }, progress);
+            Assert.Equal(256, backed_up);
         }
 
         [Fact]
