@@ -493,7 +493,7 @@ namespace EVTARIX.SAA
         public bool Equals(IWord other)
         {
             // A cast that throws when other is an IWord that is not a PMBusWord.
-            return Equals((PMBusWord)other);
+            return _Equals(this, (PMBusWord)other);
         }
 
         #endregion
