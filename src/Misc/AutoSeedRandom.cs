@@ -13,7 +13,7 @@ namespace EVTARIX.Misc {
       long seed_long = 0;
       seed_long = 100000 * Thread.CurrentThread.GetHashCode();
       seed_long += Environment.TickCount;
-      seed_long &= DateTime.Now.Ticks;
+      seed_long ^= DateTime.Now.Ticks;
       // Masking to the low 31 bits keeps the value within Int32 and non-negative, so
       // Convert.ToInt32 cannot overflow and Random gets a valid seed.
       return Convert.ToInt32(seed_long & 0x000000007fffffff);

@@ -476,8 +476,7 @@ public static class BitUtils
     /// <param name="lo_bit_index"></param>
     public static void Encode_Twos_Compliment( int value,ref byte to_byte,int hi_bit_index,int lo_bit_index )
     {
-        // This is a one-byte block. Verify_Block_Bit_Indecies still requires hi_bit_index of at
-        // least 2.
+        // This is a one-byte block.
         byte[] temp={ to_byte };
 
         Encode_Twos_Compliment( value,temp,hi_bit_index,lo_bit_index );
@@ -1053,7 +1052,9 @@ public static class BitUtils
 
     public static Int16 To_Int16( string hex )
     {
-        return To_Int16( Parse_Hex_Bytes( hex,false,false ) );
+        // A single byte is the low byte.
+        byte[] bytes=Parse_Hex_Bytes( hex,false,false );
+        return bytes.Length==1 ? To_Int16( 0,bytes[0] ) : To_Int16( bytes );
     }
 
 
@@ -1434,11 +1435,11 @@ public static class BitUtils
         if( hi_bit_index > high_bit_allowed )
             throw new Exception( "hi_bit_index can not be greater than "+high_bit_allowed.ToString()+" for a "+bytes.Length+" byte block" );
 
-        if( hi_bit_index < 2 )
-            throw new Exception( "hi_bit_index must be greater than 1" );
+        if( hi_bit_index < 0 )
+            throw new Exception( "hi_bit_index can not be negative" );
 
-        if( !( lo_bit_index < hi_bit_index ) )
-            throw new Exception( "lo_bit_index must be less than hi_bit_index" );
+        if( lo_bit_index > hi_bit_index )
+            throw new Exception( "lo_bit_index can not be greater than hi_bit_index" );
     }
 
 

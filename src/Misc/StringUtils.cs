@@ -52,7 +52,7 @@ namespace EVTARIX.Misc {
         } else {
 
           // Get a random ascii character
-          ascii_code = Gen_Random_random.Next(48, 122);
+          ascii_code = Gen_Random_random.Next(48, 123);
 
           // Add the character if it's any letter or number; only characters added count
           // toward the word.
@@ -116,7 +116,7 @@ namespace EVTARIX.Misc {
       return (new ASCIIEncoding()).GetBytes(Input_String);
     }
     public static    string MD5Sum          (string input_string) {
-      MD5CryptoServiceProvider   x = new MD5CryptoServiceProvider();
+      using MD5CryptoServiceProvider   x = new MD5CryptoServiceProvider();
       byte[]       bs = To_Byte_Array(ref input_string);
 
       bs = x.ComputeHash(bs);
@@ -155,11 +155,11 @@ namespace EVTARIX.Misc {
     ////       PRIVATE SUBROUTINES      ////
     ////////////////////////////////////////
 
+    [ThreadStatic]
     private static int Next_Format_Index = 0;
 
     /// <summary>
-    /// Relies on Next_Format_Index being reset in Gen_Format. The static counter is shared by all
-    /// threads.
+    /// Relies on Next_Format_Index being reset in Gen_Format. Each thread has its own counter.
     /// </summary>
     private static string Add_Format_Index(Match m) {
       string result = null;

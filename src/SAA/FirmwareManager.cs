@@ -242,7 +242,7 @@ namespace EVTARIX.SAA
         public bool LoadImage(string filepath)
         {
             // Replaced before the read, so after a failed load firmwareFile is non-null but
-            // IsLoaded is false, and UpdateFirmware's null check still passes.
+            // IsLoaded is false, which UpdateFirmware refuses.
             firmwareFile = new FirmwareFile();
             firmwareFile.FilePath = filepath;
             string errorMessage = string.Empty;
@@ -251,7 +251,7 @@ namespace EVTARIX.SAA
 
             try
             {
-                FileStream fileStream = new FileStream(firmwareFile.FilePath, FileMode.Open);
+                using FileStream fileStream = new FileStream(firmwareFile.FilePath, FileMode.Open);
                 BinaryReader binaryReader = new BinaryReader(fileStream);
 
                 // If the file is larger than 8KiB, then this isn't the right file type.
@@ -279,7 +279,6 @@ namespace EVTARIX.SAA
             }
             catch (Exception e)
             {
-                // After an exception the reader and stream are not closed on this path.
                 errorMessage = string.Format("An error has occurred while reading the USB-TO-GPIO firmware image.\nError: {0}", e.Message.ToString());
                 ProgressError(errorMessage);
                 return false;
@@ -305,7 +304,7 @@ namespace EVTARIX.SAA
             try
             {
                 // First check if an image is loaded.
-                if (null == firmwareFile)
+                if (null == firmwareFile || !firmwareFile.IsLoaded)
                 {
                     throw new Exception("No image loaded!");
                 }

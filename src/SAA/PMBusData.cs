@@ -288,9 +288,8 @@ namespace EVTARIX.SAA
         {
             if (object.Equals(a, null) && object.Equals(b, null)) return true;
             if (object.Equals(a, null) || object.Equals(b, null)) return false;
-            // Equality compares hashes of the hex string, so two different contents whose string
-            // hashes collide would count as equal.
-            return (a.GetHashCode() == b.GetHashCode());
+            // Equality compares the hex strings themselves.
+            return (a.ToString() == b.ToString());
         }
         public static bool operator ==(PMBusBlock a, PMBusBlock b)
         {

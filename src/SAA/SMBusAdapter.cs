@@ -28,7 +28,7 @@ namespace EVTARIX.SAA
 
 		internal const string Latest_Firmware_Resource_Name = "EVTARIX.SAA.SMBusAdapter.usb_saa_v1.0.10.bin";
 
-		internal static byte[] rxBuffer = new byte[65];
+		internal byte[] rxBuffer = new byte[65];
 
 		#endregion constants
 
@@ -516,9 +516,8 @@ namespace EVTARIX.SAA
 		{
 			data = 0;
 
-			Current_Request = new SAAWithAddressRequest(SAARequestID.ReceiveByte, SAAResponseID.receiveByteResponse, true, addr);
-
 			Lock();
+			Current_Request = new SAAWithAddressRequest(SAARequestID.ReceiveByte, SAAResponseID.receiveByteResponse, true, addr);
 
 			SAAStatus status = validateAddress(addr);
 			if (status != SAAStatus.Success) return Release(status);
@@ -570,9 +569,8 @@ namespace EVTARIX.SAA
 		{
 			data = 0;
 
-			Current_Request = new SAASMBusRequest(SAARequestID.ReadByte, SAAResponseID.readByteResponse, true, addr, cmd_code);
-
 			Lock();
+			Current_Request = new SAASMBusRequest(SAARequestID.ReadByte, SAAResponseID.readByteResponse, true, addr, cmd_code);
 
 			SAAStatus status = validateAddress(addr);
 			if (status != SAAStatus.Success) return Release(status);
@@ -624,9 +622,8 @@ namespace EVTARIX.SAA
 		{
 			lo_byte = hi_byte = 0;
 
-			Current_Request = new SAASMBusRequest(SAARequestID.ReadWord, SAAResponseID.readWordResponse, true, addr, cmd_code);
-
 			Lock();
+			Current_Request = new SAASMBusRequest(SAARequestID.ReadWord, SAAResponseID.readWordResponse, true, addr, cmd_code);
 
 			SAAStatus status = validateAddress(addr);
 			if (status != SAAStatus.Success) return Release(status);
@@ -707,9 +704,8 @@ namespace EVTARIX.SAA
 		{
 			data = new byte[0];
 
-			Current_Request = new SAASMBusRequest(block96 ? SAARequestID.BlockRead96 : SAARequestID.BlockRead, block96 ? SAAResponseID.blockRead96Response : SAAResponseID.blockReadResponse, true, addr, cmd_code);
-
 			Lock();
+			Current_Request = new SAASMBusRequest(block96 ? SAARequestID.BlockRead96 : SAARequestID.BlockRead, block96 ? SAAResponseID.blockRead96Response : SAAResponseID.blockReadResponse, true, addr, cmd_code);
 
 			SAAStatus status = validateAddress(addr);
 			if (status != SAAStatus.Success) return Release(status);
@@ -803,9 +799,8 @@ namespace EVTARIX.SAA
 		/// <keydecl lang="Visual Basic">Public Function sendByte(ByVal addr As Byte, ByVal cmd_code As Byte) As SAAStatus</keydecl>
 		public SAAStatus sendByte(byte addr, byte cmd_code)
 		{
-			Current_Request = new SAASMBusRequest(SAARequestID.SendByte, SAAResponseID.sendByteResponse, true, addr, cmd_code);
-
 			Lock();
+			Current_Request = new SAASMBusRequest(SAARequestID.SendByte, SAAResponseID.sendByteResponse, true, addr, cmd_code);
 
 			SAAStatus status = validateAddress(addr);
 			if (status != SAAStatus.Success) return Release(status);
@@ -846,10 +841,9 @@ namespace EVTARIX.SAA
 		/// <keydecl lang="Visual Basic">Public Function writeByte(ByVal addr As Byte, ByVal cmd_code As Byte, ByVal data As Byte) As SAAStatus</keydecl>
 		public SAAStatus writeByte(byte addr, byte cmd_code, byte data)
 		{
+			Lock();
 			Current_Request = new SAASMBusRequest(SAARequestID.WriteByte, SAAResponseID.writeByteResponse, true, addr, cmd_code);
 			Current_Request.Set_Written(data);
-
-			Lock();
 
 			SAAStatus status = validateAddress(addr);
 			if (status != SAAStatus.Success) return Release(status);
@@ -905,10 +899,9 @@ namespace EVTARIX.SAA
 		/// <keydecl lang="Visual Basic">Public Function writeWord(ByVal addr As Byte, ByVal cmd_code As Byte, ByVal hi_byte As Byte, ByVal lo_byte As Byte) As SAAStatus</keydecl>
 		public SAAStatus writeWord(byte addr, byte cmd_code, byte hi_byte, byte lo_byte)
 		{
+			Lock();
 			Current_Request = new SAASMBusRequest(SAARequestID.WriteWord, SAAResponseID.writeWordResponse, true, addr, cmd_code);
 			Current_Request.Set_Written(hi_byte, lo_byte);
-
-			Lock();
 
 			SAAStatus status = validateAddress(addr);
 			if (status != SAAStatus.Success) return Release(status);
@@ -997,9 +990,8 @@ namespace EVTARIX.SAA
 		/// <keydecl lang="Visual Basic">Public Function writeBlock(ByVal addr As Byte, ByVal cmd_code As Byte, ByVal len As Integer, ByVal data() As Byte, ByVal block_workaround As Boolean) As SAAStatus</keydecl>
 		public SAAStatus writeBlock(byte addr, byte cmd_code, int len, byte[] data, bool block_workaround)
 		{
-			Current_Request = new SAASMBusRequest(len < 96 ? SAARequestID.BlockWrite : SAARequestID.BlockWrite96, len < 96 ? SAAResponseID.blockWriteResponse : SAAResponseID.blockWrite96Response, true, addr, cmd_code);
-
 			Lock();
+			Current_Request = new SAASMBusRequest(len < 96 ? SAARequestID.BlockWrite : SAARequestID.BlockWrite96, len < 96 ? SAAResponseID.blockWriteResponse : SAAResponseID.blockWrite96Response, true, addr, cmd_code);
 
 			SAAStatus status = validateAddress(addr);
 			if (status != SAAStatus.Success) return Release(status);
@@ -1141,10 +1133,9 @@ namespace EVTARIX.SAA
 		{
 			readLo = readHi = 0;
 
+			Lock();
 			Current_Request = new SAASMBusRequest(SAARequestID.ProcessCall, SAAResponseID.processCallResponse, true, addr, cmd_code);
 			Current_Request.Set_Written(writeHi, writeLo);
-
-			Lock();
 
 			SAAStatus status = validateAddress(addr);
 			if (status != SAAStatus.Success) return Release(status);
@@ -1201,10 +1192,9 @@ namespace EVTARIX.SAA
 		{
 			readBlock = new byte[0];
 			
+			Lock();
 			Current_Request = new SAASMBusRequest(SAARequestID.BlockProcessCall, SAAResponseID.blockReadProcessCallResponse, true, addr, cmd_code);
 			Current_Request.Set_Written(byteCount, writeBlock);
-			
-			Lock();
 
 			SAAStatus status = validateAddress(addr);
 			if (status != SAAStatus.Success) return Release(status);
@@ -1277,10 +1267,9 @@ namespace EVTARIX.SAA
 		/// <keydecl lang="Visual Basic">Public Function setPecEnabled(ByVal enabled As Boolean) As SAAStatus</keydecl>
 		public SAAStatus setPecEnabled(bool enabled)
 		{
+			Lock();
 			Current_Request = new SAARequest(SAARequestID.SetPecMode, SAAResponseID.enablePecResponse, true);
 			Current_Request.Set_Written(enabled ? "PEC" : "No PEC");
-
-			Lock();
 
 			byte[] txBuffer = new byte[65];
 			if (enabled) txBuffer[1] = 1;
@@ -1355,10 +1344,9 @@ namespace EVTARIX.SAA
 			// Reading Version here may itself trigger a version request on first use.
 			if (!this.Firmware_Supports_Parallel_Mode) return SAAStatus.SAAFirmwareDoesNotSupportParallelMode;
 
+			Lock();
 			Current_Request = new SAARequest(SAARequestID.SetBusMode, SAAResponseID.setParallelModeResponse, true);
 			Current_Request.Set_Written(enabled ? "Parallel" : "Serial");
-
-			Lock();
 
 			byte[] txBuffer = new byte[65];
 			if (enabled) txBuffer[1] = 1;
@@ -1516,9 +1504,8 @@ namespace EVTARIX.SAA
 		/// <keydecl lang="Visual Basic">Public Function groupCommand(ByVal buf() As Byte) As SAAStatus</keydecl>
 		public SAAStatus groupCommand(byte[] buf)
 		{
-			Current_Request = new SAARequest(SAARequestID.GroupCommand, SAAResponseID.groupCommandResponse, true);
-
 			Lock();
+			Current_Request = new SAARequest(SAARequestID.GroupCommand, SAAResponseID.groupCommandResponse, true);
 
 			// groupCommand sends the caller's buffer as-is without setting byte 0, so the caller
 			// must supply the request ID there. The 64-byte limit matches the size of the
@@ -1591,9 +1578,8 @@ namespace EVTARIX.SAA
 		{
 			LogicLevelResult res = new LogicLevelResult();
 
-			Current_Request = new SAARequest(SAARequestID.PollPmbusSignalLines, SAAResponseID.pollPmbusSignalLinesResponse, false);
-
 			Lock();
+			Current_Request = new SAARequest(SAARequestID.PollPmbusSignalLines, SAAResponseID.pollPmbusSignalLinesResponse, false);
 
 			byte[] txBuffer = new byte[65];
 			res.SAA_Status = sendAndReceive(txBuffer);
@@ -1692,10 +1678,9 @@ namespace EVTARIX.SAA
 			// current levels.
 			if (mLastControl == 0xff) getControl();
 
+			Lock();
 			Current_Request = new SAARequest(SAARequestID.SetControl, SAAResponseID.setControlResponse, false);
 			Current_Request.Set_Written("control #" + control_line_number + " " + logic_level.ToString());
-
-			Lock();
 			
 			byte[] txBuffer = new byte[65];
 			byte signalLineMask = Convert.ToByte(Math.Pow(2, control_line_number - 1));
@@ -1735,9 +1720,8 @@ namespace EVTARIX.SAA
 			// exchange fails.
 			level = LogicLevel.High;
 
-			Current_Request = new SAARequest(SAARequestID.PollPmbusSignalLines, SAAResponseID.pollPmbusSignalLinesResponse, false);
-
 			Lock();
+			Current_Request = new SAARequest(SAARequestID.PollPmbusSignalLines, SAAResponseID.pollPmbusSignalLinesResponse, false);
 
 			byte[] txBuffer = new byte[65];
 			SAAStatus status = sendAndReceive(txBuffer);
@@ -1760,10 +1744,9 @@ namespace EVTARIX.SAA
 		/// <keydecl lang="Visual Basic">Public Function setWriteProtect(ByVal level As LogicLevel) As SAAStatus</keydecl>
 		public SAAStatus setWriteProtect(LogicLevel level)
 		{
+			Lock();
 			Current_Request = new SAARequest(SAARequestID.SetWriteProtect, SAAResponseID.setWriteProtectResponse, true);
 			Current_Request.Set_Written(level);
-
-			Lock();
 
 			byte[] txBuffer = new byte[65];
 			if (level == LogicLevel.High) txBuffer[1] = 1;
@@ -1799,10 +1782,9 @@ namespace EVTARIX.SAA
 		/// <keydecl lang="Visual Basic">Public Function i2cWrite(ByVal addr As Byte, ByVal command As Byte, ByVal dataLen As Integer, ByVal data() As Byte) As SAAStatus</keydecl>
 		public SAAStatus i2cWrite(byte addr, byte command, int dataLen, byte[] data)
 		{
+			Lock();
 			Current_Request = new SAASMBusRequest(SAARequestID.I2CWrite, SAAResponseID.i2cWriteResponse, true, addr, command);
 			Current_Request.Set_Written(dataLen, data);
-
-			Lock();
 
 			SAAStatus status = validateAddress(addr);
 			if (status != SAAStatus.Success) return Release(status);
@@ -1854,9 +1836,8 @@ namespace EVTARIX.SAA
 		{
 			data = new byte[0];
 
-			Current_Request = new SAASMBusRequest(SAARequestID.I2CRead, SAAResponseID.i2cReadResponse, true, addr, command);
-
 			Lock();
+			Current_Request = new SAASMBusRequest(SAARequestID.I2CRead, SAAResponseID.i2cReadResponse, true, addr, command);
 
 			SAAStatus status = validateAddress(addr);
 			if (status != SAAStatus.Success) return Release(status);
@@ -1921,10 +1902,9 @@ namespace EVTARIX.SAA
 		/// <keydecl lang="Visual Basic">Public Function i2cWriteGeneric(ByVal dataLen As Integer, ByVal data() As Byte) As SAAStatus</keydecl>
 		public SAAStatus i2cWriteGeneric(int dataLen, params byte[] data)
 		{
+			Lock();
 			Current_Request = new SAARequest(SAARequestID.I2CWriteGeneric, SAAResponseID.i2cWriteGenericResponse, true);
 			Current_Request.Set_Written(dataLen, data);
-
-			Lock();
 
 			// Byte 1 holds the count and the caller's bytes follow from index 2. The caller's
 			// bytes include the I2C address byte, so at least 2 are required and at most 62 fit.
@@ -1973,10 +1953,9 @@ namespace EVTARIX.SAA
         public SAAStatus i2cReadGeneric(int numBytesToWrite, byte[] dataWrite,
             byte lastWriteByte, int numBytesToRead, ref byte[] dataRead)
 		{
+			Lock();
 			Current_Request = new SAARequest(SAARequestID.I2CReadGeneric, SAAResponseID.i2cReadGenericResponse, true);
 			Current_Request.Set_Written(numBytesToWrite, dataWrite);
-
-			Lock();
 
 			if (numBytesToWrite < 2 || numBytesToWrite > 60) return Release(SAAStatus.InvalidLength);
 
@@ -2032,9 +2011,8 @@ namespace EVTARIX.SAA
 		/// <keydecl lang="Visual Basic">Public Function i2cReadGenericNoRestart(ByVal address As Byte, ByVal numBytesToRead As Integer, ByRef data As Byte()) As SAAStatus</keydecl>
         public SAAStatus i2cReadGenericNoRestart(byte address, int numBytesToRead, ref byte[] data)
 		{
-			Current_Request = new SAAWithAddressRequest(SAARequestID.I2CReadGeneric, SAAResponseID.i2cReadGenericResponse, true, address);
-
 			Lock();
+			Current_Request = new SAAWithAddressRequest(SAARequestID.I2CReadGeneric, SAAResponseID.i2cReadGenericResponse, true, address);
 
 			// A byte can never fall outside 0–255, so this check always passes. The address is
 			// sent unshifted, as the caller gave it.
@@ -2069,10 +2047,9 @@ namespace EVTARIX.SAA
 		/// <keydecl lang="Visual Basic">Public Function gpioReadWrite(ByVal readMask As Byte, ByVal writeData As Byte, ByRef readData As Byte)</keydecl>
 		public SAAStatus gpioReadWrite(byte readMask, byte writeData, ref byte readData)
 		{
+			Lock();
 			Current_Request = new SAARequest(SAARequestID.GpioReadWrite, SAAResponseID.gpioReadWriteResponse, true);
 			Current_Request.Set_Written("readMask 0x" + readMask.ToString("X2") + ", writeData 0x" + writeData.ToString("X2"));
-
-			Lock();
 
 			byte[] txBuffer = new byte[65];
 			txBuffer[1] = readMask;
@@ -2101,8 +2078,8 @@ namespace EVTARIX.SAA
 		/// <keydecl lang="Visual Basic">Public Function getReset(ByRef level As LogicLevel) As SAAStatus</keydecl>
 		public SAAStatus getReset(ref LogicLevel level)
 		{
-			Current_Request = new SAARequest(SAARequestID.PollPmbusSignalLines, SAAResponseID.pollPmbusSignalLinesResponse, false);
 			Lock();
+			Current_Request = new SAARequest(SAARequestID.PollPmbusSignalLines, SAAResponseID.pollPmbusSignalLinesResponse, false);
 
 			byte[] txBuffer = new byte[65];
 			SAAStatus status = sendAndReceive(txBuffer);
@@ -2127,10 +2104,9 @@ namespace EVTARIX.SAA
 		/// <keydecl lang="Visual Basic">Public Function setReset(ByVal level As LogicLevel) As SAAStatus</keydecl>
 		public SAAStatus setReset(LogicLevel level)
 		{
+			Lock();
 			Current_Request = new SAARequest(SAARequestID.SetReset, SAAResponseID.setResetResponse, true);
 			Current_Request.Set_Written(level);
-
-			Lock();
 
 			byte[] txBuffer = new byte[65];
 			if (level == LogicLevel.High) txBuffer[1] = 1;
@@ -2169,8 +2145,8 @@ namespace EVTARIX.SAA
 		/// <keydecl lang="Visual Basic">Public Function setPullUps(ByVal sdaValue As SMBusAdapter.ResistorValue, ByVal sclValue As SMBusAdapter.ResistorValue, ByVal alertValue As SMBusAdapter.ResistorValue = ResistorValue.Ohm22k) As SAAStatus</keydecl>
 		public SAAStatus setPullUps(ResistorValue sdaValue, ResistorValue sclValue, ResistorValue alertValue)
 		{
-			Current_Request = new SAARequest(SAARequestID.SetPullUps, SAAResponseID.setPullUpsResponse, true);
 			Lock();
+			Current_Request = new SAARequest(SAARequestID.SetPullUps, SAAResponseID.setPullUpsResponse, true);
 
 			byte[] txBuffer = new byte[65];
 			txBuffer[1] = Convert.ToByte(sdaValue);
@@ -2191,8 +2167,8 @@ namespace EVTARIX.SAA
 		/// <keydecl lang="Visual Basic">Public Function runTestProgram() As SAAStatus</keydecl>
 		public SAAStatus runTestProgram()
 		{
-			Current_Request = new SAARequest(SAARequestID.RunTestProgram, SAAResponseID.runTestProgramResponse, true);
 			Lock();
+			Current_Request = new SAARequest(SAARequestID.RunTestProgram, SAAResponseID.runTestProgramResponse, true);
 
 			byte[] txBuffer = new byte[65];
 			return Release(sendAndReceive(txBuffer));
@@ -2206,8 +2182,8 @@ namespace EVTARIX.SAA
 		/// <keydecl lang="Visual Basic">Public Function getVersion() As Version</keydecl>
 		public Version getVersion()
 		{
-			Current_Request = new SAARequest(SAARequestID.Version, SAAResponseID.versionResponse, false);
 			Lock();
+			Current_Request = new SAARequest(SAARequestID.Version, SAAResponseID.versionResponse, false);
 			byte[] txBuffer = new byte[65];
 
 			SAAStatus status = sendAndReceive(txBuffer);
@@ -2218,13 +2194,11 @@ namespace EVTARIX.SAA
 			}
 			else
 			{
-				// The mutex is released before rxBuffer is read for the version, so another
-				// thread's exchange could overwrite those bytes first.
-				Release(SAAStatus.Success);
 				// Response bytes 2–4 are the major, minor and build numbers; for example, 1, 0, 10
-				// gives 1.0.10.
+				// gives 1.0.10. They are read before the mutex is released.
 				Version v = new Version(rxBuffer[2], rxBuffer[3], rxBuffer[4]);
 				Current_Request.Set_Received(v);
+				Release(SAAStatus.Success);
 				return v;
 			}
 		}
@@ -2251,10 +2225,9 @@ namespace EVTARIX.SAA
 		/// <keydecl lang="Visual Basic">Public Function setBusSpeed(ByVal speed As SMBusAdapter.BusSpeed) As SAAStatus</keydecl>
 		public SAAStatus setBusSpeed(BusSpeed speed)
 		{
+			Lock();
 			Current_Request = new SAARequest(SAARequestID.SetBusSpeed, SAAResponseID.setBusSpeedResponse, false);
 			Current_Request.Set_Written(speed);
-
-			Lock();
 
 			byte[] txBuffer = new byte[65];
 			if (speed == BusSpeed.Speed100KHz) txBuffer[1] = 0;
@@ -2603,7 +2576,7 @@ namespace EVTARIX.SAA
 		{
 			private MutexHash Mutexes = new MutexHash();
 
-			protected class MutexHash : Dictionary<string, Mutex>
+			protected class MutexHash : System.Collections.Concurrent.ConcurrentDictionary<string, Mutex>
 			{
 			}
 
@@ -2612,7 +2585,7 @@ namespace EVTARIX.SAA
 				// The mutex is a named system mutex, so processes that use this library on the
 				// same key exclude one another. The Mutex object is created once per key and
 				// cached for later calls.
-				if (!Mutexes.ContainsKey(key)) Mutexes[key] = new Mutex(false, "EVTARIX-Dallas-DP-SAA-" + key);
+				if (!Mutexes.ContainsKey(key)) Mutexes.TryAdd(key, new Mutex(false, "EVTARIX-Dallas-DP-SAA-" + key));
                 while (true)
                 {
                     try
@@ -2865,6 +2838,7 @@ namespace EVTARIX.SAA
             ArrayList list = UsbHid.FindHids(USB_Pathname);
             if (list.Count == 1)
             {
+                Hid.Dispose();
                 Hid = (UsbHid)list[0];
                 if (mBusSpeed != null) setBusSpeed((BusSpeed)mBusSpeed);
                 if (mPecEnabled != null) setPecEnabled((bool)mPecEnabled);
@@ -2899,9 +2873,9 @@ namespace EVTARIX.SAA
             // Clearing the buffer first means that bytes the device does not fill read as zero
             // instead of holding data from an earlier response.
             for (int ii = 0; ii <= 63; ii++) rxBuffer[ii] = 0;
-			// Only the first 64 bytes are exchanged with the device. rxBuffer is static, so every
-			// adapter shares it, and each response overwrites the previous one. Callers must read
-			// what they need from it before another exchange starts.
+			// Only the first 64 bytes are exchanged with the device. Each adapter has its own
+			// rxBuffer, and each response overwrites the previous one. Callers must read what they
+			// need from it before they release the mutex.
 			if (!Hid.ExchangeInputAndOutputReports(inBuf, 64, ref rxBuffer))
 				return SAAStatus.DriverError;
 
@@ -2940,14 +2914,16 @@ namespace EVTARIX.SAA
 		protected SAAStatus Release(SAAStatus status)
 		{
 			// The RequestComplete event fires while the mutex is still held, so handlers see
-			// Current_Request before another caller can replace it. The mutex is released before
-			// any exception is thrown, so a throwing failure never leaves the adapter locked.
+			// Current_Request before another caller can replace it; the warning and exception use
+			// the request kept here. The mutex is released before any exception is thrown, so a
+			// throwing failure never leaves the adapter locked.
 			OnRequest(status);
+			SAARequest request = Current_Request;
 			Mutexes.Release(SAA_Mutex_Key);
 
             if (status != SAAStatus.Success)
             {
-                string msg = Current_Request.ToString() + " error: "
+                string msg = request.ToString() + " error: "
                   + SAA.Status(status);
 
                 OnWarning(this, WarningType.Request, msg);
@@ -2957,7 +2933,7 @@ namespace EVTARIX.SAA
                 // therefore changes the contract of every public method that returns an SAAStatus.
                 if (Exceptions_On_Error)
                 {
-                    RequestException ex = new RequestException(status, Current_Request.SAA_Request, msg);
+                    RequestException ex = new RequestException(status, request.SAA_Request, msg);
                     throw ex;
                 }
             }
@@ -3147,7 +3123,7 @@ namespace EVTARIX.SAA
 			catch (Exception ex)
 			{
 				// For the sake of robustness, we hide all errors from the UI code here.
-				System.Diagnostics.Debug.WriteLine("error firing Request event: {}", ex.Message);
+				System.Diagnostics.Debug.WriteLine("error firing Request event: " + ex.Message);
 				System.Diagnostics.Debug.WriteLine("full exception: " + ex.ToString());
 
 				// do nothing else
@@ -3386,7 +3362,7 @@ namespace EVTARIX.SAA
 			//create a file stream and connect it to a file to write the eeprom data to a file
 			if (CanCreateFile(Path.GetDirectoryName(fileName)))
 			{
-				FileStream fileStream = new System.IO.FileStream(fileName, System.IO.FileMode.Create);
+				using FileStream fileStream = new System.IO.FileStream(fileName, System.IO.FileMode.Create);
 
 				//create a binary writer object attached to the file stream
 				BinaryWriter binWriter = new BinaryWriter(fileStream);
@@ -3434,10 +3410,9 @@ namespace EVTARIX.SAA
 		/// <keydecl lang="Visual Basic">Public Function writeEeprom(ByVal address As Integer, ByVal numBytes As Integer, ByVal data() As Byte) As SAAStatus</keydecl>
 		public SAAStatus writeEeprom(int address, int numBytes, byte[] data)
 		{
+			Lock();
 			Current_Request = new SAARequest(SAARequestID.EpromBlockWrite, SAAResponseID.eepromBlockWriteResponse, true);
 			Current_Request.Set_Written("Address " + address.ToString() + "d, " + EVTARIX.Misc.BitUtils.Format_Hex(numBytes, data));
-
-			Lock();
 
 			// EEPROM addresses run from 0 to 8191, and one transfer carries 1–32 bytes.
 			if (address < 0 || address >= 8192)
@@ -3471,10 +3446,9 @@ namespace EVTARIX.SAA
 		/// <keydecl lang="Visual Basic">Public Function readEeprom(ByVal address As Integer, ByVal numBytes As Integer, ByRef data() As Byte) As SAAStatus</keydecl>
 		public SAAStatus readEeprom(int address, int numBytes, ref byte[] data)
 		{
+			this.Lock();
 			Current_Request = new SAARequest(SAARequestID.EepromBlockRead, SAAResponseID.eepromBlockReadResponse, true);
 			Current_Request.Set_Written("Address " + address.ToString() + "d");
-
-			this.Lock();
 
 			if (address < 0 || address >= 8192)
 				return Release(SAAStatus.InvalidAddress);

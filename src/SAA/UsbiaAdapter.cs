@@ -257,8 +257,8 @@ namespace EVTARIX.SAA {
         /// Overload that uses a by-ref return var.
         public SAAStatus receiveByte(byte addr, out byte data) {
             data = 0;
-            Current_Request = new SAAWithAddressRequest(SAARequestID.smbusReceiveByte, SAAResponseID.smbusReceiveByteResponse, true, addr);
             Lock();
+            Current_Request = new SAAWithAddressRequest(SAARequestID.smbusReceiveByte, SAAResponseID.smbusReceiveByteResponse, true, addr);
 
             SAAStatus ok = validateAddress(addr);
             if (ok != SAAStatus.Success) {
@@ -273,7 +273,7 @@ namespace EVTARIX.SAA {
                 return Release(ok);
             }
             //get the response
-            data = (UsbiaAdapter.rxBuffer[2]);
+            data = (rxBuffer[2]);
             Current_Request.Set_Received(data);
 
             _Statistics.numReceiveByte++;
@@ -292,8 +292,8 @@ namespace EVTARIX.SAA {
         /// Overload that uses a by-ref return var
         public SAAStatus readByte(byte addr, byte cmd_code, out byte data) {
             data = 0;
-            Current_Request = new SAASMBusRequest(SAARequestID.smbusReadByte, SAAResponseID.smbusReadByteResponse, true, addr, cmd_code);
             Lock();
+            Current_Request = new SAASMBusRequest(SAARequestID.smbusReadByte, SAAResponseID.smbusReadByteResponse, true, addr, cmd_code);
 
             SAAStatus ok = validateAddress(addr);
             if (ok != SAAStatus.Success) {
@@ -309,7 +309,7 @@ namespace EVTARIX.SAA {
                 return Release(ok);
             }
             //get the response
-            data = (UsbiaAdapter.rxBuffer[2]);
+            data = (rxBuffer[2]);
             Current_Request.Set_Received(data);
             _Statistics.numReadByte++;
             return Release(SAAStatus.Success);
@@ -325,8 +325,8 @@ namespace EVTARIX.SAA {
 
         public SAAStatus readWord(byte addr, byte cmd_code, out byte hi_byte, out byte lo_byte) {
             lo_byte = hi_byte = 0;
-            Current_Request = new SAASMBusRequest(SAARequestID.smbusReadWord, SAAResponseID.smbusReadWordResponse, true, addr, cmd_code);
             Lock();
+            Current_Request = new SAASMBusRequest(SAARequestID.smbusReadWord, SAAResponseID.smbusReadWordResponse, true, addr, cmd_code);
 
             SAAStatus ok = validateAddress(addr);
             if (ok != SAAStatus.Success) {
@@ -342,8 +342,8 @@ namespace EVTARIX.SAA {
                 return Release(ok);
             }
             //get the response
-            hi_byte = (UsbiaAdapter.rxBuffer[3]);
-            lo_byte = (UsbiaAdapter.rxBuffer[2]);
+            hi_byte = (rxBuffer[3]);
+            lo_byte = (rxBuffer[2]);
             Current_Request.Set_Received(hi_byte, lo_byte);
 
             _Statistics.numReadWord++;
@@ -353,8 +353,8 @@ namespace EVTARIX.SAA {
 
         public SAAStatus readBlock(byte addr, byte cmd_code, out byte[] data) {
             data = new byte[0];
-            Current_Request = new SAASMBusRequest(SAARequestID.smbusBlockRead, SAAResponseID.smbusBlockReadResponse, true, addr, cmd_code);
             Lock();
+            Current_Request = new SAASMBusRequest(SAARequestID.smbusBlockRead, SAAResponseID.smbusBlockReadResponse, true, addr, cmd_code);
 
             SAAStatus ok = validateAddress(addr);
             if (ok != SAAStatus.Success) {
@@ -370,12 +370,12 @@ namespace EVTARIX.SAA {
                 return Release(ok);
             }
             //get the response length
-            int len = (UsbiaAdapter.rxBuffer[2]);
+            int len = (rxBuffer[2]);
             data = new byte[len];
 
             //max length per transaction is 60 bytes from SAA
             if (len < 60) {
-                Array.Copy(UsbiaAdapter.rxBuffer, 3, data, 0, len);
+                Array.Copy(rxBuffer, 3, data, 0, len);
 
                 Current_Request.Set_Received(data);
                 _Statistics.numReadBlock++;
@@ -384,7 +384,7 @@ namespace EVTARIX.SAA {
             //else we have more than 1 transaction
             double attempts = Math.Ceiling(System.Convert.ToDouble(len - 60) / System.Convert.ToDouble(60));
             int copy_counter = 0;
-            Array.Copy(UsbiaAdapter.rxBuffer, 3, data, 0, 60);
+            Array.Copy(rxBuffer, 3, data, 0, 60);
             copy_counter += 60;
             inBuf[1] = addr;      //i2c addr
             inBuf[2] = cmd_code;  //cmd code
@@ -394,8 +394,8 @@ namespace EVTARIX.SAA {
                     return Release(ok);
                 }
                 //get the response length
-                int num1 = (UsbiaAdapter.rxBuffer[2]);
-                Array.Copy(UsbiaAdapter.rxBuffer, 3, data, copy_counter, num1);
+                int num1 = (rxBuffer[2]);
+                Array.Copy(rxBuffer, 3, data, copy_counter, num1);
                 // The offset advances by a full 60 even when the last transfer returns fewer
                 // bytes, which is harmless only because that transfer is the final one.
                 copy_counter += 60;
@@ -411,8 +411,8 @@ namespace EVTARIX.SAA {
         /// SMBus send byte: sends the address plus write bit, followed by a single
         /// command byte.
         public SAAStatus sendByte(byte addr, byte cmd_code) {
-            Current_Request = new SAASMBusRequest(SAARequestID.smbusSendByte, SAAResponseID.smbusSendByteResponse, true, addr, cmd_code);
             Lock();
+            Current_Request = new SAASMBusRequest(SAARequestID.smbusSendByte, SAAResponseID.smbusSendByteResponse, true, addr, cmd_code);
 
             SAAStatus ok = validateAddress(addr);
             if (ok != SAAStatus.Success) {
@@ -440,9 +440,9 @@ namespace EVTARIX.SAA {
 
         /// Only NON page access at this time
         public SAAStatus writeByte(byte addr, byte cmd_code, byte data) {
+            Lock();
             Current_Request = new SAASMBusRequest(SAARequestID.smbusWriteByte, SAAResponseID.smbusWriteByteResponse, true, addr, cmd_code);
             Current_Request.Set_Written(data);
-            Lock();
 
             SAAStatus ok = validateAddress(addr);
             if (ok != SAAStatus.Success) {
@@ -476,9 +476,9 @@ namespace EVTARIX.SAA {
 
         /// Only NON paged access at this time
         public SAAStatus writeWord(byte addr, byte cmd_code, byte hi_byte, byte lo_byte) {
+            Lock();
             Current_Request = new SAASMBusRequest(SAARequestID.smbusWriteWord, SAAResponseID.smbusWriteWordResponse, true, addr, cmd_code);
             Current_Request.Set_Written(hi_byte, lo_byte);
-            Lock();
 
             SAAStatus ok = validateAddress(addr);
             if (ok != SAAStatus.Success) {
@@ -506,8 +506,8 @@ namespace EVTARIX.SAA {
 
         /// Only NON paged access at this time
         public SAAStatus writeBlock(byte addr, byte cmd_code, int len, byte[] data) {
-            Current_Request = new SAASMBusRequest(SAARequestID.smbusBlockWrite, SAAResponseID.smbusBlockWriteResponse, true, addr, cmd_code);
             Lock();
+            Current_Request = new SAASMBusRequest(SAARequestID.smbusBlockWrite, SAAResponseID.smbusBlockWriteResponse, true, addr, cmd_code);
             SAAStatus ok = validateAddress(addr);
             if (ok != SAAStatus.Success) {
                 return Release(ok);
@@ -570,9 +570,9 @@ namespace EVTARIX.SAA {
         ///Custom CRC is not supported; if you need custom CRC, please contact us with your
         ///requirements.
         public SAAStatus setPecEnabled(bool enabled) {
+            Lock();
             Current_Request = new SAARequest(SAARequestID.enableDisablePec, SAAResponseID.enableDisablePecResponse, true);
             Current_Request.Set_Written(enabled ? "PEC" : "No PEC");
-            Lock();
 
             byte[] inBuf = new byte[65];
             if (enabled)
@@ -593,9 +593,9 @@ namespace EVTARIX.SAA {
         /// Issue an I2C write transaction. The SPI-TO-GPIO adapter supports I2C slaves at
         /// 7-bit addresses only; 10-bit addresses are not supported.
         public SAAStatus i2cWrite(byte addr, int dataLen, byte[] data) {
+            Lock();
             Current_Request = new SAAWithAddressRequest(SAARequestID.i2cWrite, SAAResponseID.i2cWriteResponse, true, addr);
             Current_Request.Set_Written(dataLen, data);
-            Lock();
 
             SAAStatus ok = validateAddress(addr);
             if (ok != SAAStatus.Success)
@@ -624,8 +624,8 @@ namespace EVTARIX.SAA {
         /// 7-bit addresses only; 10-bit addresses are not supported.
         public SAAStatus i2cRead(byte addr, int numBytesToWrite, byte[] data_in, int numBytesToRead, out byte[] data) {
             data = new byte[0];
-            Current_Request = new SAAWithAddressRequest(SAARequestID.i2cRead, SAAResponseID.i2cReadResponse, true, addr);
             Lock();
+            Current_Request = new SAAWithAddressRequest(SAARequestID.i2cRead, SAAResponseID.i2cReadResponse, true, addr);
 
             SAAStatus ok = validateAddress(addr);
             if (ok != SAAStatus.Success)
@@ -653,7 +653,7 @@ namespace EVTARIX.SAA {
             data = new byte[numBytesToRead];
 
             for (int i = 0; i < numBytesToRead; i++)
-                data[i] = UsbiaAdapter.rxBuffer[i + 2];
+                data[i] = rxBuffer[i + 2];
 
             Current_Request.Set_Received(data);
             _Statistics.numI2cRead++;
@@ -686,9 +686,9 @@ namespace EVTARIX.SAA {
             return gpioWrite((byte)mask, (byte)output);
         }
         public SAAStatus gpioWrite(byte mask, byte output) {
+            Lock();
             Current_Request = new SAARequest(SAARequestID.gpioWrite, SAAResponseID.gpioWriteResponse, false);
             Current_Request.Set_Written("GPIO Write Mask: " + mask + " " + output);
-            Lock();
 
             byte[] inBuf = new byte[65];
             inBuf[1] = mask;
@@ -712,9 +712,9 @@ namespace EVTARIX.SAA {
             if (ok != SAAStatus.Success)
                 return ok;
 
+            Lock();
             Current_Request = new SAARequest(SAARequestID.gpioRead, SAAResponseID.gpioReadResponse, false);
             Current_Request.Set_Written("GPIO Read Mask: " + mask + " " + input);
-            Lock();
 
             byte[] inBuf = new byte[65];
             inBuf[1] = mask;
@@ -722,7 +722,7 @@ namespace EVTARIX.SAA {
             if (ok != SAAStatus.Success)
                 return Release(ok);
 
-            input = UsbiaAdapter.rxBuffer[2];
+            input = rxBuffer[2];
 
             _Statistics.numGpioRead++;
             return Release(SAAStatus.Success);
@@ -730,9 +730,9 @@ namespace EVTARIX.SAA {
 
         /// Writes 1 to 32 bytes to the adapter's 8 KB EEPROM, starting at address.
         public SAAStatus writeEeprom(int address, int numBytes, byte[] data) {
+            Lock();
             Current_Request = new SAARequest(SAARequestID.eepromWrite, SAAResponseID.eepromWriteResponse, true);
             Current_Request.Set_Written("Address " + address + "d, " + BitUtils.Format_Hex(numBytes, data));
-            Lock();
 
             if (address < 0 || address >= 8192)
                 return Release(SAAStatus.InvalidAddress);
@@ -758,9 +758,9 @@ namespace EVTARIX.SAA {
 
         /// Reads 1 to 32 bytes from the adapter's 8 KB EEPROM, starting at address.
         public SAAStatus readEeprom(int address, int numBytes, ref byte[] data) {
+            Lock();
             Current_Request = new SAARequest(SAARequestID.eepromRead, SAAResponseID.eepromReadResponse, true);
             Current_Request.Set_Written("Address " + address + "d");
-            Lock();
 
             if (address < 0 || address >= 8192)
                 return Release(SAAStatus.InvalidAddress);
@@ -778,7 +778,7 @@ namespace EVTARIX.SAA {
                 return Release(ok);
 
             for (int i = 0; i < numBytes; i++)
-                data[i] = UsbiaAdapter.rxBuffer[i + 2];
+                data[i] = rxBuffer[i + 2];
 
             Current_Request.Set_Received(data);
             return Release(SAAStatus.Success);
@@ -837,8 +837,8 @@ namespace EVTARIX.SAA {
 
         /// Sets the pull-up resistors on the SDA, SCL and SMBALERT# lines.
         public SAAStatus setPullUps(ResistorValue sdaValue, ResistorValue sclValue, ResistorValue alertValue) {
-            Current_Request = new SAARequest(SAARequestID.setPullUpResistors, SAAResponseID.setPullUpResistorsResponse, true);
             Lock();
+            Current_Request = new SAARequest(SAARequestID.setPullUpResistors, SAAResponseID.setPullUpResistorsResponse, true);
 
             byte[] inBuf = new byte[65];
             inBuf[1] = (byte)sdaValue;
@@ -853,8 +853,8 @@ namespace EVTARIX.SAA {
 
         /// Runs the adapter's board test program.
         public SAAStatus runTestProgram() {
-            Current_Request = new SAARequest(SAARequestID.boardTest, SAAResponseID.boardTestResponse, true);
             Lock();
+            Current_Request = new SAARequest(SAARequestID.boardTest, SAAResponseID.boardTestResponse, true);
 
             byte[] inBuf = new byte[65];
             return Release(sendAndReceive(inBuf));
@@ -864,8 +864,8 @@ namespace EVTARIX.SAA {
         /// is currently running, built as major.minor.build from the first three bytes
         /// of the response. Returns null if the request fails.
         public Version getVersion() {
-            Current_Request = new SAARequest(SAARequestID.getVersion, SAAResponseID.getVersionResponse, false);
             Lock();
+            Current_Request = new SAARequest(SAARequestID.getVersion, SAAResponseID.getVersionResponse, false);
 
             // Create a place to store the received data
             byte[] inBuf = new byte[65];  // Dummy. Ignores input from PC.
@@ -876,11 +876,11 @@ namespace EVTARIX.SAA {
                 return null;
             }
 
-            Release(SAAStatus.Success);
             // The version comes from response bytes 1 to 3 as major, minor and build; this request
-            // has no ack byte.
+            // has no ack byte. They are read before the mutex is released.
             Version version = new Version(rxBuffer[1], rxBuffer[2], rxBuffer[3]);
             Current_Request.Set_Received(version);
+            Release(SAAStatus.Success);
 
             return version;
         }
@@ -894,9 +894,9 @@ namespace EVTARIX.SAA {
 
         /// Sets the SMBus bus speed.
         public SAAStatus setBusSpeed(BusSpeed speed) {
+            Lock();
             Current_Request = new SAARequest(SAARequestID.setBusSpeed, SAAResponseID.setBusSpeedResponse, false);
             Current_Request.Set_Written(speed);
-            Lock();
 
             byte[] inBuf = new byte[65];
             // Any speed other than 100 kHz is sent as 1, 400 kHz.
@@ -1104,7 +1104,7 @@ namespace EVTARIX.SAA {
             // A throwaway .tmp file is created and deleted to test write access to the target
             // folder before the real file is written.
             if (CanCreateFile(Path.GetDirectoryName(fileName))) {
-                FileStream fs = new FileStream(fileName, FileMode.Create);
+                using FileStream fs = new FileStream(fileName, FileMode.Create);
                 BinaryWriter bw = new BinaryWriter(fs);
                 bw.Write(firmwareBackup);
                 bw.Flush();
@@ -1221,14 +1221,14 @@ namespace EVTARIX.SAA {
         #endregion
 
         protected class MutexLocks {
-            protected class MutexHash : Dictionary<string, System.Threading.Mutex> { }
+            protected class MutexHash : System.Collections.Concurrent.ConcurrentDictionary<string, System.Threading.Mutex> { }
             MutexHash Mutexes = new MutexHash();
 
             public void Lock(string key) {
                 // Mutex names carry a fixed prefix plus the key, so any process that uses the same
                 // key waits on the same system mutex.
                 if (!Mutexes.ContainsKey(key))
-                    Mutexes[key] = new Mutex(false, "EVTARIX-Dallas-DP-SAA-" + key);
+                    Mutexes.TryAdd(key, new Mutex(false, "EVTARIX-Dallas-DP-SAA-" + key));
 
                 try {
                     // The 1 ms wait-and-sleep loop blocks indefinitely until the mutex is gained;
@@ -1409,10 +1409,10 @@ namespace EVTARIX.SAA {
 
 
         /// Structure to hold buffer for all of the USBIA API functions. It made sense to
-        /// make this a global variable instead of a return value simply because of the number
+        /// make this a field of each adapter instead of a return value simply because of the number
         /// 	of function calls. Whereas a return value only be hold the error code (i.e. int),
         /// 	this can hold all data.
-        internal static byte[] rxBuffer = new byte[128];
+        internal byte[] rxBuffer = new byte[128];
 
         #region saa-requests.h database structures
 
@@ -1580,6 +1580,7 @@ namespace EVTARIX.SAA {
             // Zero matches means the device is not ready yet and nothing changes; more than one
             // match under the same pathname throws.
             if(new_hids_with_same_pathname.Count == 1) {
+                Hid.Dispose();
                 Hid = (UsbHid)new_hids_with_same_pathname[0];
                 if(mBusSpeed.HasValue)
                     this.setBusSpeed(mBusSpeed.Value);
@@ -1615,7 +1616,7 @@ namespace EVTARIX.SAA {
             Array.Reverse(rxBuffer);
             // The HID exchange leaves the report ID in byte 0; reversing, trimming the last byte
             // and reversing again drops that first byte, so rxBuffer[0] becomes the response ID.
-            // Each call shrinks the shared buffer by one byte, so it starts at 128 to leave room
+            // Each call shrinks the buffer by one byte, so it starts at 128 to leave room
             // for repeated exchanges.
             Array.Resize(ref rxBuffer, rxBuffer.Length - 1);
             Array.Reverse(rxBuffer);
@@ -1653,16 +1654,18 @@ namespace EVTARIX.SAA {
         /// </summary>
         protected SAAStatus Release(SAAStatus status) {
             OnRequest(status);
+            // Kept before the mutex is freed, since another caller may then replace Current_Request.
+            SAARequest request = Current_Request;
 
             Mutexes.Release(SAA_Mutex_Key);
 
             if (status != SAAStatus.Success) {
-                string msg = Current_Request.ToString() + " error: " + SAA.Status(status);
+                string msg = request.ToString() + " error: " + SAA.Status(status);
                 OnWarning(this, WarningType.Request, msg);
                 // The mutex is already released before this throw, so an exception here does not
                 // leave the adapter locked.
                 if (Exceptions_On_Error) {
-                    RequestException e = new RequestException(status, Current_Request.SAA_Request, msg);
+                    RequestException e = new RequestException(status, request.SAA_Request, msg);
                     throw e;
                 }
             }
@@ -1784,13 +1787,13 @@ namespace EVTARIX.SAA {
                 RequestComplete(this, h);
             }
                 } catch (Exception e) {
-                    System.Diagnostics.Debug.WriteLine("error firing Request event: {}", e.Message);
+                    System.Diagnostics.Debug.WriteLine("error firing Request event: " + e.Message);
                     System.Diagnostics.Debug.WriteLine("full exception: " + e.ToString());
                 }
         }
 
         protected void Trace_RxBuffer() {
-            System.Diagnostics.Trace.WriteLine("UsbiaAdapter rxbuffer=" + BitUtils.Format_Hex(HexFormat.DashUpper, UsbiaAdapter.rxBuffer));
+            System.Diagnostics.Trace.WriteLine("UsbiaAdapter rxbuffer=" + BitUtils.Format_Hex(HexFormat.DashUpper, rxBuffer));
         }
 
 

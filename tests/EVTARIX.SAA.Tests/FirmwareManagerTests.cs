@@ -81,12 +81,15 @@ namespace EVTARIX.SAA.Tests
                 Assert.Equal(FirmwareManager.AdapterGroup.None, manager.Group);
                 Assert.False(manager.LoadImage(file));
                 Assert.False(manager.UpdateFirmware());
+                File.WriteAllBytes(file, new byte[16]);
+                Assert.True(manager.LoadImage(file));
+                Assert.False(manager.UpdateFirmware());
             }
             finally
             {
                 File.Delete(file);
             }
-            Assert.Equal(new[] { "Firmware hex file is too large.", "No adapter found!" }, errors);
+            Assert.Equal(new[] { "Firmware hex file is too large.", "No image loaded!", "No adapter found!" }, errors);
         }
     }
 }

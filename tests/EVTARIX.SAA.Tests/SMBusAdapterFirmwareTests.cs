@@ -18,7 +18,18 @@ namespace EVTARIX.SAA.Tests
             Assert.False(current.Firmware_Upgrade_Required);
             Assert.False(current.Firmware_Upgrade_Recommended);
             Assert.True(current.Firmware_Supports_Parallel_Mode);
-            Assert.Equal(new Version(1, 0, 4), old.getVersion());
+            List<string> received = new List<string>();
+            EventHandler<SMBusAdapter.RequestCompleteEventArgs> record = (s, e) => received.Add(e.Received);
+            SMBusAdapter.RequestComplete += record;
+            try
+            {
+                Assert.Equal(new Version(1, 0, 4), old.getVersion());
+            }
+            finally
+            {
+                SMBusAdapter.RequestComplete -= record;
+            }
+            Assert.Equal(new[] { "1.0.4" }, received);
             Assert.True(old.Firmware_Upgrade_Required);
             Assert.True(old.Firmware_Upgrade_Recommended);
             Assert.False(old.Firmware_Supports_Parallel_Mode);

@@ -68,6 +68,23 @@ namespace EVTARIX.SAA.Tests
         }
 
         [Fact]
+        public async Task Threads_on_two_adapters_or_on_one_get_their_own_answers()
+        {
+            string pathname = Plug("saa-threads", "1.0.12");
+            SMBusAdapter second = Discover_1x(pathname), first = SMBusAdapter.Adapters.Find(a => a.USB_Pathname == Default_Pathname);
+            first.writeWord(0x4E, 0x01, 0x11, 0x11);
+            second.writeWord(0x4E, 0x01, 0x22, 0x22);
+            first.writeByte(0x4E, 0x02, 0x33);
+            // Each request runs on a thread of its own, so the three overlap.
+            Func<Func<bool>, Task<int>> wrong_answers = request => Task.Factory.StartNew(() => Enumerable.Range(0, 5000).Count(i => !request()), TaskCreationOptions.LongRunning);
+
+            Assert.Equal(new[] { 0, 0, 0 }, await Task.WhenAll(
+                wrong_answers(() => first.readWord(0x4E, 0x01).Data.To_Uint16() == 0x1111),
+                wrong_answers(() => second.readWord(0x4E, 0x01).Data.To_Uint16() == 0x2222),
+                wrong_answers(() => first.readByte(0x4E, 0x02).Byte == 0x33)));
+        }
+
+        [Fact]
         public void Lock_holds_off_another_thread_until_Release()
         {
             SMBusAdapter.Lock("saa-test-lock");

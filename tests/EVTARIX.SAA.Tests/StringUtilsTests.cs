@@ -1,8 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using EVTARIX.Misc;
 using Xunit;
 
@@ -11,7 +13,7 @@ namespace EVTARIX.SAA.Tests
     public class StringUtilsTests
     {
         [Fact]
-        public void Format_numbers_bare_placeholders()
+        public async Task Format_numbers_bare_placeholders()
         {
             StringBuilder sb = new StringBuilder();
             StringUtils.Append(sb, "{}+{}", 1, 2);
@@ -21,6 +23,14 @@ namespace EVTARIX.SAA.Tests
             Assert.Equal("1-2", StringUtils.Format("{}-{}", new ArrayList { 1, 2 }));
             Assert.Equal("a" + Environment.NewLine + "b\t1", StringUtils.Format("a\\nb\\t{}", 1));
             Assert.Equal("1+2", sb.ToString());
+
+            // Each run on a thread of its own, so the two overlap.
+            Func<Task<int>> wrong_results = () => Task.Factory.StartNew(() => Enumerable.Range(0, 20000).Count(i =>
+            {
+                try { return StringUtils.Format("{} {} {} {}", 1, 2, 3, 4) != "1 2 3 4"; }
+                catch (FormatException) { return true; }
+            }), TaskCreationOptions.LongRunning);
+            Assert.Equal(new[] { 0, 0 }, await Task.WhenAll(wrong_results(), wrong_results()));
         }
 
         [Fact]

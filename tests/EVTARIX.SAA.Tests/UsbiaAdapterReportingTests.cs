@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using EVTARIX.SAA;
 using Xunit;
 
@@ -51,6 +53,23 @@ namespace EVTARIX.SAA.Tests
                 "setBusSpeed ACK", "USB SAA re-attached", "smbusReadByte ACK" }, seen);
             Assert.Equal(1, usbia.Statistics.numWriteByte);
             Assert.Equal(1, usbia.Statistics.numReadByte);
+        }
+
+        [Fact]
+        public async Task Threads_on_two_adapters_or_on_one_get_their_own_answers()
+        {
+            string other = Plug("usbia-threads-2", "2.0.17");
+            UsbiaAdapter first = Discover_2x(Plug("usbia-threads-1", "2.0.17")), second = UsbiaAdapter.Adapters.Find(a => a.USB_Pathname == other);
+            first.writeWord(0x4E, 0x01, 0x11, 0x11);
+            second.writeWord(0x4E, 0x01, 0x22, 0x22);
+            first.writeByte(0x4E, 0x02, 0x33);
+            // Each request runs on a thread of its own, so the three overlap.
+            Func<Func<bool>, Task<int>> wrong_answers = request => Task.Factory.StartNew(() => Enumerable.Range(0, 5000).Count(i => !request()), TaskCreationOptions.LongRunning);
+
+            Assert.Equal(new[] { 0, 0, 0 }, await Task.WhenAll(
+                wrong_answers(() => first.readWord(0x4E, 0x01).Data.To_Uint16() == 0x1111),
+                wrong_answers(() => second.readWord(0x4E, 0x01).Data.To_Uint16() == 0x2222),
+                wrong_answers(() => first.readByte(0x4E, 0x02).Byte == 0x33)));
         }
 
         [Fact]

@@ -15,6 +15,18 @@ namespace EVTARIX.SAA.Tests
             string outdated = Plug("usbia-2.0.16", "2.0.16");
             UsbiaAdapter usbia = Discover_2x(Plug("usbia-2.0.17", "2.0.17")), old = UsbiaAdapter.Adapters.Find(a => a.USB_Pathname == outdated);
 
+            List<string> received = new List<string>();
+            EventHandler<UsbiaAdapter.RequestCompleteEventArgs> record = (s, e) => received.Add(e.Received);
+            UsbiaAdapter.RequestComplete += record;
+            try
+            {
+                Assert.Equal(new Version(2, 0, 16), old.getVersion());
+            }
+            finally
+            {
+                UsbiaAdapter.RequestComplete -= record;
+            }
+            Assert.Equal(new[] { "2.0.16" }, received);
             Assert.Equal(new Version(2, 0, 17), usbia.Version);
             Assert.False(usbia.Firmware_Upgrade_Required);
             Assert.False(usbia.Firmware_Upgrade_Recommended);
