@@ -3227,36 +3227,36 @@ namespace EVTARIX.SAA
 		/// <keydecl lang="Visual Basic">Public Sub Download_Firmware(ByVal firmware_data() As Byte)</keydecl>
 		public void Download_Firmware(byte[] firmware_data)
 		{
-			int lastReadAddress = 0;
+			int writeAddress = 0;
 			int bytesToWrite;
 			byte[] fileData = new byte[0x20];
 
 			// The image is written in 32-byte chunks, with the last one shorter; for example, 100
 			// bytes go out as 32, 32, 32 and 4.
-			int AddrIndex = firmware_data.Length;
-			while (AddrIndex > 0)
+			int bytesRemaining = firmware_data.Length;
+			while (bytesRemaining > 0)
 			{
 				int i = 0; // loop index
-				if (AddrIndex >= 32)
+				if (bytesRemaining >= 32)
 					bytesToWrite = 32;
 				else
-					bytesToWrite = AddrIndex;
+					bytesToWrite = bytesRemaining;
 
 				for (i = 0; i < bytesToWrite; i++)
 				{
-					fileData[i] = firmware_data[i + lastReadAddress];
+					fileData[i] = firmware_data[i + writeAddress];
 				}
 
-				OnFirmwareDownloadProgress(lastReadAddress, firmware_data.Length);
+				OnFirmwareDownloadProgress(writeAddress, firmware_data.Length);
 
 				// The first failing chunk throws, which can leave the EEPROM partly written.
-				SAAStatus status = writeEeprom(lastReadAddress, bytesToWrite, fileData);
+				SAAStatus status = writeEeprom(writeAddress, bytesToWrite, fileData);
 				if (status != SAAStatus.Success)
-					throw new Exception("Error writing USB-TO-GPIO EEPROM at address " + lastReadAddress + ", offset " + bytesToWrite + ": " + status);
+					throw new Exception("Error writing USB-TO-GPIO EEPROM at address " + writeAddress + ", offset " + bytesToWrite + ": " + status);
 
 
-				lastReadAddress += bytesToWrite;
-				AddrIndex -= bytesToWrite;
+				writeAddress += bytesToWrite;
+				bytesRemaining -= bytesToWrite;
 				// The 25 ms pause between chunks gives the EEPROM time to finish each write.
 				Thread.Sleep(25);
 			}
@@ -3291,14 +3291,14 @@ namespace EVTARIX.SAA
 			byte[] fileData = new byte[0x20];
 			byte[] eepromData = new byte[0x20];
 
-			int AddrIndex = firmware_data.Length;
-			while (AddrIndex > 0)
+			int bytesRemaining = firmware_data.Length;
+			while (bytesRemaining > 0)
 			{
 				int i = 0; // loop index
-				if (AddrIndex >= 32)
+				if (bytesRemaining >= 32)
 					bytesToRead = 32;
 				else
-					bytesToRead = AddrIndex;
+					bytesToRead = bytesRemaining;
 
 				OnFirmwareVerifyProgress(verifyAddress, firmware_data.Length);
 
@@ -3317,7 +3317,7 @@ namespace EVTARIX.SAA
 				}
 
 				verifyAddress += bytesToRead;
-				AddrIndex -= bytesToRead;
+				bytesRemaining -= bytesToRead;
 			}
 
 		}
@@ -3336,15 +3336,15 @@ namespace EVTARIX.SAA
 			int bytesToRead;
 			byte[] fileData = new byte[0x20];
 			// The backup always reads the full 8192-byte EEPROM, whatever image size is in use.
-			int EepromSize = 8192;
-			byte[] eepromData = new byte[EepromSize];
+			int bytesRemaining = 8192;
+			byte[] eepromData = new byte[bytesRemaining];
 
-			while (EepromSize > 0)
+			while (bytesRemaining > 0)
 			{
-				if (EepromSize >= 32)
+				if (bytesRemaining >= 32)
 					bytesToRead = 32;
 				else
-					bytesToRead = EepromSize;
+					bytesToRead = bytesRemaining;
 
 				OnFirmwareBackupProgress(backupAddress, eepromData.Length);
 
@@ -3356,8 +3356,8 @@ namespace EVTARIX.SAA
 				Array.Copy(fileData, 0, eepromData, backupAddress, fileData.Length);
 
 				backupAddress += bytesToRead;
-				EepromSize -= bytesToRead;
-			} // while (EepromSize > 0)
+				bytesRemaining -= bytesToRead;
+			} // while (bytesRemaining > 0)
 
 			//create a file stream and connect it to a file to write the eeprom data to a file
 			if (CanCreateFile(Path.GetDirectoryName(fileName)))

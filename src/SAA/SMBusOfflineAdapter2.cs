@@ -257,8 +257,8 @@ return readBlock(addr, cmd_code, out data);
                     // The request is typed SAASMBusRequest, so the command cast always succeeds;
                     // the address is copied only when the request is also an
                     // SAAWithAddressRequest.
-                    var awa_request = request as SMBusAdapter.SAAWithAddressRequest;
-                    if (awa_request != null) eventArgs.SMBus_Address = awa_request.Address;
+                    var address_request = request as SMBusAdapter.SAAWithAddressRequest;
+                    if (address_request != null) eventArgs.SMBus_Address = address_request.Address;
 
                     var cmd_request = request as SMBusAdapter.SAASMBusRequest;
                     if (cmd_request != null) eventArgs.SMBus_Command = cmd_request.Code;

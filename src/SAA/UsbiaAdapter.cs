@@ -394,8 +394,8 @@ namespace EVTARIX.SAA {
                     return Release(ok);
                 }
                 //get the response length
-                int num1 = (rxBuffer[2]);
-                Array.Copy(rxBuffer, 3, data, copy_counter, num1);
+                int chunk_len = rxBuffer[2];
+                Array.Copy(rxBuffer, 3, data, copy_counter, chunk_len);
                 // The offset advances by a full 60 even when the last transfer returns fewer
                 // bytes, which is harmless only because that transfer is the final one.
                 copy_counter += 60;
@@ -1775,14 +1775,14 @@ namespace EVTARIX.SAA {
 
                 // The address and command fields are filled only for request types that carry them
                 // and otherwise stay null.
-                SAAWithAddressRequest obj_saa = Current_Request as SAAWithAddressRequest;
+                SAAWithAddressRequest address_request = Current_Request as SAAWithAddressRequest;
 
-                if (obj_saa != null) h.SMBus_Address = obj_saa.Address;
+                if (address_request != null) h.SMBus_Address = address_request.Address;
 
-                SAASMBusRequest obj_smbus = Current_Request as SAASMBusRequest;
-                if (obj_smbus != null) {
-                    h.SMBus_Command = obj_smbus.Code;
-                    h.SMBus_Data = obj_smbus.Data;
+                SAASMBusRequest smbus_request = Current_Request as SAASMBusRequest;
+                if (smbus_request != null) {
+                    h.SMBus_Command = smbus_request.Code;
+                    h.SMBus_Data = smbus_request.Data;
                 }
                 RequestComplete(this, h);
             }
