@@ -1359,7 +1359,7 @@ public static class BitUtils
 
         result.Crc( data,0,len );
 
-        return (byte)result.Value;
+        return result.Value;
     }
 
 

@@ -33,9 +33,9 @@ namespace EVTARIX.SAA
         /// </summary>
         public bool Success
         {
-            get { return SAA_Status == EVTARIX.SAA.SAAStatus.Success; }
+            get { return SAA_Status == SAAStatus.Success; }
             // Setting false always stores SimulatedError, so the original failure code is lost.
-            set { SAA_Status = (EVTARIX.SAA.SAAStatus) (value ? EVTARIX.SAA.SAAStatus.Success : EVTARIX.SAA.SAAStatus.SimulatedError); }
+            set { SAA_Status = value ? SAAStatus.Success : SAAStatus.SimulatedError; }
         }
 
         public AdapterResult() { }

@@ -279,7 +279,7 @@ namespace EVTARIX.SAA
             }
             catch (Exception e)
             {
-                errorMessage = string.Format("An error has occurred while reading the USB-TO-GPIO firmware image.\nError: {0}", e.Message.ToString());
+                errorMessage = string.Format("An error has occurred while reading the USB-TO-GPIO firmware image.\nError: {0}", e.Message);
                 ProgressError(errorMessage);
                 return false;
             }

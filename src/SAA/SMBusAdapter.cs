@@ -1313,7 +1313,7 @@ namespace EVTARIX.SAA
 		public BusMode? getBusMode()
 		{
 			if (getParallelMode() == null) return null;
-			else return (BusMode?)((bool)getParallelMode() ? BusMode.Parallel : BusMode.Serial);
+			else return (bool)getParallelMode() ? BusMode.Parallel : BusMode.Serial;
 		}
 
 		/// <summary>
@@ -1515,9 +1515,8 @@ namespace EVTARIX.SAA
 			SAAStatus status = sendAndReceiveSimple(buf);
 			if (status != SAAStatus.Success) return Release(status);
 
-			// 0x8B is groupCommandResponse (139). The response ID is checked here by hand because
-			// this path bypasses sendAndReceive.
-			if (rxBuffer[1] != 0x8B) return Release(SAAStatus.DriverError);
+			// The response ID is checked here by hand because this path bypasses sendAndReceive.
+			if (rxBuffer[1] != (byte)SAAResponseID.groupCommandResponse) return Release(SAAStatus.DriverError);
 
 			// A non-zero byte 2 means the group command was not acknowledged.
 			if (rxBuffer[2] != 0) return Release(SAAStatus.InvalidResponse);
@@ -2679,7 +2678,7 @@ namespace EVTARIX.SAA
 			/// <param name="data">array of bytes to indicate that user wants to write</param>
 			public void Set_Written(params byte[] data)
 			{
-				Set_Written((object)EVTARIX.Misc.BitUtils.Format_Hex(data));
+				Set_Written(EVTARIX.Misc.BitUtils.Format_Hex(data));
 			}
 
 			/// <summary>
@@ -2690,7 +2689,7 @@ namespace EVTARIX.SAA
 			/// <param name="data">array of bytes to indicate that user wants to write</param>
 			public void Set_Written(int length, byte[] data)
 			{
-				Set_Written((object)EVTARIX.Misc.BitUtils.Format_Hex(length, data));
+				Set_Written(EVTARIX.Misc.BitUtils.Format_Hex(length, data));
 			}
 			/// <summary>
 			/// <para>Called before request is sent, set info about what the values the
@@ -2701,7 +2700,7 @@ namespace EVTARIX.SAA
 			/// <param name="data">Data array</param>
 			public void Set_Written(int start_i, int end_i, byte[] data)
 			{
-				Set_Written((object)EVTARIX.Misc.BitUtils.Format_Hex(start_i, end_i, data));
+				Set_Written(EVTARIX.Misc.BitUtils.Format_Hex(start_i, end_i, data));
 			}
 
 			/// <summary>
@@ -2933,8 +2932,7 @@ namespace EVTARIX.SAA
                 // therefore changes the contract of every public method that returns an SAAStatus.
                 if (Exceptions_On_Error)
                 {
-                    RequestException ex = new RequestException(status, request.SAA_Request, msg);
-                    throw ex;
+                    throw new RequestException(status, request.SAA_Request, msg);
                 }
             }
 
@@ -3132,7 +3130,7 @@ namespace EVTARIX.SAA
 
 		protected virtual void OnFirmwareBackupProgress(int address, int length)
 		{
-			if ((FirmwareBackupProgress != null) && (null != this.FirmwareBackupProgress))
+			if (FirmwareBackupProgress != null)
 			{
 				FirmwareBackupProgressEventArgs e = new FirmwareBackupProgressEventArgs(address, length);
 				FirmwareBackupProgress(this, e);
@@ -3140,7 +3138,7 @@ namespace EVTARIX.SAA
 		}
 		protected virtual void OnFirmwareDownloadProgress(int address, int length)
 		{
-			if ((FirmwareDownloadProgress != null))
+			if (FirmwareDownloadProgress != null)
 			{
 				FirmwareDownloadProgressEventArgs e = new FirmwareDownloadProgressEventArgs(address, length);
 				FirmwareDownloadProgress(this, e);
@@ -3288,7 +3286,6 @@ namespace EVTARIX.SAA
 		{
 			int verifyAddress = 0;
 			int bytesToRead;
-			byte[] fileData = new byte[0x20];
 			byte[] eepromData = new byte[0x20];
 
 			int bytesRemaining = firmware_data.Length;

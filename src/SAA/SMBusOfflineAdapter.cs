@@ -20,7 +20,7 @@ namespace EVTARIX.SAA
         {
             // The result carries both bytes as zero, so callers always get defined data alongside
             // the error status.
-            return new WordEncodedResult((byte)0, (byte)0) { SAA_Status = SAAStatus.SimulatedError };
+            return new WordEncodedResult(0, 0) { SAA_Status = SAAStatus.SimulatedError };
         }
 
         public BlockEncodedResult readBlock(byte addr, byte cmd_code)

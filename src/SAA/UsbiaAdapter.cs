@@ -146,7 +146,7 @@ namespace EVTARIX.SAA {
             status = this.readEeprom(0x1FFE,2, ref data);
 
             if (status == SAAStatus.Success)
-                return Convert.ToInt32((data[0] << 8) | data[1]);
+                return (data[0] << 8) | data[1];
             else
                 return -1;
         }
@@ -173,7 +173,7 @@ namespace EVTARIX.SAA {
             status = this.writeEeprom(0x1FFE, 2, data);
 
             if (status == SAAStatus.Success)
-                this.mSerialNumber = Convert.ToInt32(id);
+                this.mSerialNumber = id;
 
             return status;
         }
@@ -273,7 +273,7 @@ namespace EVTARIX.SAA {
                 return Release(ok);
             }
             //get the response
-            data = (rxBuffer[2]);
+            data = rxBuffer[2];
             Current_Request.Set_Received(data);
 
             _Statistics.numReceiveByte++;
@@ -302,14 +302,14 @@ namespace EVTARIX.SAA {
 
             //send the message
             byte[] inBuf = new byte[65];
-            inBuf[1] = (byte)(addr);
-            inBuf[2] = (byte)(cmd_code);
+            inBuf[1] = addr;
+            inBuf[2] = cmd_code;
             ok = sendAndReceive(inBuf);
             if (ok != SAAStatus.Success) {
                 return Release(ok);
             }
             //get the response
-            data = (rxBuffer[2]);
+            data = rxBuffer[2];
             Current_Request.Set_Received(data);
             _Statistics.numReadByte++;
             return Release(SAAStatus.Success);
@@ -342,8 +342,8 @@ namespace EVTARIX.SAA {
                 return Release(ok);
             }
             //get the response
-            hi_byte = (rxBuffer[3]);
-            lo_byte = (rxBuffer[2]);
+            hi_byte = rxBuffer[3];
+            lo_byte = rxBuffer[2];
             Current_Request.Set_Received(hi_byte, lo_byte);
 
             _Statistics.numReadWord++;
@@ -370,7 +370,7 @@ namespace EVTARIX.SAA {
                 return Release(ok);
             }
             //get the response length
-            int len = (rxBuffer[2]);
+            int len = rxBuffer[2];
             data = new byte[len];
 
             //max length per transaction is 60 bytes from SAA
@@ -382,7 +382,7 @@ namespace EVTARIX.SAA {
                 return Release(SAAStatus.Success);
             }
             //else we have more than 1 transaction
-            double attempts = Math.Ceiling(System.Convert.ToDouble(len - 60) / System.Convert.ToDouble(60));
+            double attempts = Math.Ceiling((len - 60) / 60.0);
             int copy_counter = 0;
             Array.Copy(rxBuffer, 3, data, 0, 60);
             copy_counter += 60;
@@ -421,8 +421,8 @@ namespace EVTARIX.SAA {
 
             //send the message
             byte[] inBuf = new byte[65];
-            inBuf[1] = (byte)(addr);
-            inBuf[2] = (byte)(cmd_code);
+            inBuf[1] = addr;
+            inBuf[2] = cmd_code;
             ok = sendAndReceive(inBuf);
             if (ok != SAAStatus.Success) {
                 return Release(ok);
@@ -451,9 +451,9 @@ namespace EVTARIX.SAA {
 
             //send the message
             byte[] inBuf = new byte[65];
-            inBuf[1] = (byte)(addr);
-            inBuf[2] = (byte)(cmd_code);
-            inBuf[3] = (byte)(data);
+            inBuf[1] = addr;
+            inBuf[2] = cmd_code;
+            inBuf[3] = data;
             ok = sendAndReceive(inBuf);
             if (ok != SAAStatus.Success) {
                 return Release(ok);
@@ -1034,7 +1034,6 @@ namespace EVTARIX.SAA {
         public void Verify_Firmware_On_SAA(byte[] firmware_data) {
             int address = 0;
             int length = 0;
-            byte[] dataToWriteBuffer = new byte[32];
             byte[] eepromBuffer = new byte[32];
             int remaining = firmware_data.Length;
             while (remaining > 0) {
@@ -1095,7 +1094,7 @@ namespace EVTARIX.SAA {
 
                 // The whole 32-byte buffer is copied, which matches the chunk length because 8192
                 // is a multiple of 32.
-                Array.Copy(dataToWriteBuffer, 0, firmwareBackup, address, (int)dataToWriteBuffer.Length);
+                Array.Copy(dataToWriteBuffer, 0, firmwareBackup, address, dataToWriteBuffer.Length);
 
                 address += length;
                 remaining -= length;
@@ -1606,11 +1605,11 @@ namespace EVTARIX.SAA {
             if (!Is_Attached) return SAAStatus.AdapterDetached;
 
             // Clear the receive buffer
-            for (int i = 0; i <= 63; i++) rxBuffer[i] = (byte)0;
+            for (int i = 0; i <= 63; i++) rxBuffer[i] = 0;
 
             // Send the output report and read back the input report
             if (Hid.ExchangeInputAndOutputReports(inBuf, 64, ref rxBuffer) == false)
-                return (SAAStatus.DriverError);
+                return SAAStatus.DriverError;
 
             // Drop the first byte of the received report
             Array.Reverse(rxBuffer);
@@ -1665,8 +1664,7 @@ namespace EVTARIX.SAA {
                 // The mutex is already released before this throw, so an exception here does not
                 // leave the adapter locked.
                 if (Exceptions_On_Error) {
-                    RequestException e = new RequestException(status, request.SAA_Request, msg);
-                    throw e;
+                    throw new RequestException(status, request.SAA_Request, msg);
                 }
             }
 
