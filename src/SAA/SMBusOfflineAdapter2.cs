@@ -169,11 +169,11 @@ namespace EVTARIX.SAA
             data = new byte[0];
             return SAAStatus.SimulatedError;
         }
-public SAAStatus readBlock(byte addr, byte cmd_code, out byte[] data, bool block96)
-{
-// block96 is ignored and the call behaves like the plain overload.
-return readBlock(addr, cmd_code, out data);
-}
+        public SAAStatus readBlock(byte addr, byte cmd_code, out byte[] data, bool block96)
+        {
+            // block96 is ignored and the call behaves like the plain overload.
+            return readBlock(addr, cmd_code, out data);
+        }
         #endregion
         #region Serial Port Settings
 
@@ -246,7 +246,6 @@ return readBlock(addr, cmd_code, out data);
                     eventArgs.Request = request.SAA_Request;
                     eventArgs.Status = SAAStatus.Success;
 
-                    eventArgs.Request = request.SAA_Request;
                     eventArgs.Received = request.Debug_Received;
                     eventArgs.Message = request.Debug_Prefix + ": " + eventArgs.Status_String;
                     

@@ -345,7 +345,6 @@ namespace EVTARIX.SAA {
         this._SMBus_Command           = e.SMBus_Command;
         this._SMBus_Data              = e.SMBus_Data;
         this._Status                  = e.Status;
-        this._Status_String           = e.Status_String;
         this._Adapter_Number          = e.Adapter.Number;
       }
     }
