@@ -2242,7 +2242,7 @@ namespace EVTARIX.SAA
 			return Release(SAAStatus.Success);
 		}
 
-		#endregion SAA-specific operations
+		#endregion SAA Version 5 commands
 
 		#endregion SAA-only peripheral operations
 
@@ -2801,7 +2801,7 @@ namespace EVTARIX.SAA
 			UsbHid.DeviceDetached -= new UsbHid.DeviceDetachedEventHandler(UsbHid_DeviceDetached);
 		}
 
-		#endregion IDisposable implemenation
+		#endregion IDisposable implementation
 
 		#region Hid event handlers
 
