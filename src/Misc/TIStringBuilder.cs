@@ -40,8 +40,7 @@ namespace EVTARIX.Misc
 
         public void Append(object obj)
         {
-            // A null object adds nothing, not even an empty line break in AppendLine(object),
-            // which still adds its newline.
+            // A null object adds nothing; AppendLine(object) still adds its newline.
             if(obj != null)
                 SB.Append(obj.ToString());
         }

@@ -194,8 +194,8 @@ namespace EVTARIX.SAA
             var result = new SMBusAdapter.SetMajorResult();
             result.Orig = this.getMajorSettings();
 
-            if (speed != null && (speed != mBusSpeed || force == true)) this.setBusSpeed((SMBusAdapter.BusSpeed)speed);
-            if (enable_pec != null && (enable_pec != mPecEnabled || force == true)) this.setPecEnabled((bool)enable_pec);
+            if (speed != null && (speed != mBusSpeed || force)) this.setBusSpeed((SMBusAdapter.BusSpeed)speed);
+            if (enable_pec != null && (enable_pec != mPecEnabled || force)) this.setPecEnabled((bool)enable_pec);
 
             result.Had_Set_Error = false;
             result.New = getMajorSettings();
@@ -204,8 +204,8 @@ namespace EVTARIX.SAA
 
         public SAAStatus setMajorSettings(SMBusAdapter.MajorSettings settings, bool force)
         {
-            if (settings.Speed != null && (settings.Speed != mBusSpeed || force == true)) this.setBusSpeed((SMBusAdapter.BusSpeed)settings.Speed);
-            if (settings.PEC != null && (settings.PEC != mPecEnabled || force == true)) this.setPecEnabled((bool)settings.PEC);
+            if (settings.Speed != null && (settings.Speed != mBusSpeed || force)) this.setBusSpeed((SMBusAdapter.BusSpeed)settings.Speed);
+            if (settings.PEC != null && (settings.PEC != mPecEnabled || force)) this.setPecEnabled((bool)settings.PEC);
             return SAAStatus.Success;
         }
 

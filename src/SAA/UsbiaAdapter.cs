@@ -1069,7 +1069,7 @@ namespace EVTARIX.SAA {
             // Create local variables to count our data and loop it.
             int address = 0;
             int length = 0;
-            byte[] dataToWriteBuffer = new byte[32];
+            byte[] eepromBuffer = new byte[32];
             // The backup always reads the whole 8 KB EEPROM in 256 reads of 32 bytes, whatever
             // size the image was.
             int remaining = 8192;
@@ -1085,7 +1085,7 @@ namespace EVTARIX.SAA {
 
 
                 // Read the data buffer from the EEPROM at the current address.
-                status = readEeprom(address, length, ref dataToWriteBuffer);
+                status = readEeprom(address, length, ref eepromBuffer);
 
                 // Error checking.
                 if (status != SAAStatus.Success) {
@@ -1094,7 +1094,7 @@ namespace EVTARIX.SAA {
 
                 // The whole 32-byte buffer is copied, which matches the chunk length because 8192
                 // is a multiple of 32.
-                Array.Copy(dataToWriteBuffer, 0, firmwareBackup, address, dataToWriteBuffer.Length);
+                Array.Copy(eepromBuffer, 0, firmwareBackup, address, eepromBuffer.Length);
 
                 address += length;
                 remaining -= length;
